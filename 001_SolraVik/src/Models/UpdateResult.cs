@@ -1,0 +1,11 @@
+namespace SolraVik.Models
+{
+    
+    public enum UpdateResult
+    {
+        Success,
+        Fail,
+        OldVersion
+    }
+
+}

@@ -1,0 +1,12 @@
+namespace SolraVik
+{
+
+    public class PlatformClass1
+    {
+
+        public PlatformClass1() { }
+
+    }
+
+
+}

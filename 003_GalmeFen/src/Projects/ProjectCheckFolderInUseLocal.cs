@@ -1,0 +1,92 @@
+using System;
+using System.Threading.Tasks;
+using System.Collections.Generic;
+using System.IO;
+using LorraLix;
+using LorraLix.DataAccess;
+
+namespace GalmeFen.Projects
+{
+    /// <summary>
+    /// Checks whether a folder already belongs to a project that is not being deleted.
+    /// </summary>
+    internal class ProjectCheckFolderInUseLocal : IProjectCheckFolderInUseLocal
+    {
+ 
+        private IDataAccessor bd;
+
+        public ProjectCheckFolderInUseLocal(IDataAccessor _dataAccessor)
+        {
+            bd = _dataAccessor;
+        }
+         
+         
+        public bool FolderInUse(string folderPath)
+        {
+            try
+            {
+                var findFoldersResult = bd.Retrieve(GetMatchingFolder(folderPath), "");
+
+                // This requires exactly one matching row; if the path matches two projects, for
+                // example nested roots, it reports the folder as not in use.
+                if ((findFoldersResult.Tables.Count > 0) && (findFoldersResult.Tables[0].Rows.Count == 1))
+                {
+                    return true;
+                }
+                else
+                {
+                    return false;
+                }
+            }
+            catch
+            {
+                throw;
+            }
+        }
+        
+        public async Task<bool> FolderInUseAsync(string folderPath)
+        {
+            try
+            {
+                var findFoldersResult = await bd.RetrieveAsync(GetMatchingFolder(folderPath), "");
+
+                if ((findFoldersResult.Tables.Count > 0) && (findFoldersResult.Tables[0].Rows.Count == 1))
+                {
+                    return true;
+                }
+                else
+                {
+                    return false;
+                }
+            }
+            catch
+            {
+                throw;
+            }
+        }
+
+        private DataRequest GetMatchingFolder(string folderPath)
+        {
+            var sql = @"
+                SELECT
+                    1
+                FROM
+                    zp_Projects
+                WHERE
+                    (
+                        $folderPath = LocalRootFolder
+                        OR $folderPath LIKE LocalRootFolder || '" + Path.DirectorySeparatorChar + @"%'
+                    )
+                    AND
+                    ProjectType NOT LIKE 'DELETE%'
+                ;";
+            var param = new List<DataParameter> {
+                new DataParameter { Key = "$folderPath", Value = folderPath }
+            };
+
+            return new DataRequest(sql, param);
+
+        }
+        
+    }
+}

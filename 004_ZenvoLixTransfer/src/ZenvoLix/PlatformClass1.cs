@@ -1,0 +1,9 @@
+namespace ZenvoLix
+{
+	public class PlatformClass1
+	{
+		public PlatformClass1()
+		{
+		}
+	}
+}

@@ -1,0 +1,12 @@
+using Microsoft.Maui.Layouts;
+using Windows.Foundation;
+using EvleLia.Helper;
+using LorraLix.Models;
+
+namespace EvleLia
+{
+    public partial class MainPage : ContentPage
+    {
+        
+    }
+}

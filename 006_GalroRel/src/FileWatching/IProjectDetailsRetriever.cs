@@ -1,0 +1,14 @@
+using GalroRel.Models;
+
+namespace GalroRel.FileWatching;
+
+//---------------------------------
+//Requests upload / download details for a project
+//---------------------------------
+internal interface IProjectDetailsRetriever
+{
+  /// <summary>
+  /// Builds the upload and download event details for one project.
+  /// </summary>
+  UploadDownloadEventArgs Retrieve(ProjectData projectData);
+}
