@@ -2,7 +2,6 @@ using Microsoft.Extensions.DependencyInjection;
 using System.Data;
 using LorraLix.DataAccess;
 using LorraLix.Exceptions;
-using static LorraLix.Exceptions.ZS_Exceptions;
 
 namespace GalmeFen.Language;
 /// <summary>
@@ -59,7 +58,7 @@ public class UILanguage : IUILanguage
     /// </summary>
     public string GetDisplayText(Exception exception, ExceptionType exceptionType, string displayTagName)
     {
-        if (exceptionType == ExceptionType.ConnectionException)
+        if (exceptionType == ExceptionType.Api)
         {
             if (exception is PelmerexInvalidUserException)
                 return GetDisplayText($"{displayTagName}_ERROR_INVALIDUSER");

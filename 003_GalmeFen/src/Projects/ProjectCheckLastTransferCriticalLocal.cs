@@ -11,7 +11,7 @@ namespace GalmeFen.Projects
     /// The critical check takes the token as a string and passes it unchanged, unlike the folder
     /// check, which upper-cases a Guid.
     /// </summary>
-    internal interface IProjectCheckLastTransferCriticalLocal
+    public interface IProjectCheckLastTransferCriticalLocal
     {
         /// <summary>
         /// Retrieves the critical error status of the last file transfer for the specified project.

@@ -16,7 +16,7 @@ namespace GalmeFen.Projects
     /// information about downloadable items, which can then be used to initiate or track downloads. This interface is
     /// intended for use cases where download item retrieval is decoupled from download execution, enabling more modular
     /// and testable application design.</remarks>
-    internal interface IProjectDownloadItemsRetrieveExternal
+    public interface IProjectDownloadItemsRetrieveExternal
     {
         /// <summary>
         /// Asynchronously retrieves download items for download based on the specified project and settings.
@@ -112,7 +112,7 @@ namespace GalmeFen.Projects
                     { "projectUserToken", project.ProjectUserToken },
                     { "syncAvailableToken", project.DownloadItemToken }
                 };
-                string response = await _externalAccessor.MakeRequestAsync(WebserviceMethod: "RequestDownloadList", Request: request, WebserviceConnection: settings.WebserviceConnection);
+                string response = await _externalAccessor.MakeRequestAsync("RequestDownloadList", request, settings.WebserviceConnection);
                 // The whole response string is converted; the first table's first cell is later
                 // read as the list token.
                 DataSet data = _stringToDataSet.Convert(response);

@@ -79,7 +79,7 @@ namespace GalmeFen.Projects
                     }
                 ];
 
-                DataSet data = await _dataAccessor.RetrieveAsync(dataRequest: new DataRequest(statement, parameters));
+                DataSet data = await _dataAccessor.RetrieveAsync(request: new DataRequest(statement, parameters));
 
                 // A result with no tables gives an empty list rather than null.
                 if (data == null || data.Tables.Count == 0)
@@ -131,7 +131,7 @@ namespace GalmeFen.Projects
 
                     // LastModified is passed on as the raw text that was stored; it is never
                     // parsed as a date.
-                    models.Add(new(Type: type, FilePath: filePath, Status: status, Size: size, ModifyDateString: modifyDate));
+                    models.Add(new(type, filePath, status, size, modifyDate));
                 }
 
                 return models;

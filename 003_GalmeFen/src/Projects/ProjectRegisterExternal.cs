@@ -296,19 +296,19 @@ namespace GalmeFen.Projects
                     getDownloadAmount=0;
 
                 ProjectCreateModel projectDataModel = new(
-                    ProjectUserToken: _projectToken,
-                    MergeProjectUserToken: _mergeProjectUserToken,
-                    HistoryProjectUserToken: _historyProjectUserToken,
-                    DisplayName: displayName,
-                    ProjectType: projectType,
-                    IsOwner: isOwner,
-                    LocalRootFolder: projectPath,
-                    DownloadAmount: 0,
-                    DownloadSize: getDownloadAmount,
-                    IsValid: true,
-                    ProjectUsers: [],
-                    LastItemDownloadToken: Guid.Empty.ToString(),
-                    SendEmails: false
+                    _projectUserToken: _projectToken,
+                    _mergeProjectUserToken: _mergeProjectUserToken,
+                    _historyProjectUserToken: _historyProjectUserToken,
+                    _displayName: displayName,
+                    _projectType: projectType,
+                    _owner: isOwner,
+                    _projectFolder: projectPath,
+                    _uploadAmount: 0,
+                    _downloadAmount: getDownloadAmount,
+                    _lastTransferCriticalError: false,
+                    _projectUsers: [],
+                    _downloadItemToken: Guid.Empty.ToString(),
+                    _sendEmails: false
                     );
 
                 return projectDataModel;

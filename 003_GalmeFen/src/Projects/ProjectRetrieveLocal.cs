@@ -235,8 +235,8 @@ namespace GalmeFen.Projects
                 }
 
                 // Only the exact text "File Transfer" maps to FileTransfer. Any other value,
-                // including a NULL column, becomes FolderTracking.
-                var projectType = (projectData.Tables[0].Rows[0]["ProjectType"].ToString() == "File Transfer") ? ProjectTypes.FileTransfer : ProjectTypes.FolderTracking;
+                // including a NULL column, becomes Unity.
+                var projectType = (projectData.Tables[0].Rows[0]["ProjectType"].ToString() == "File Transfer") ? ProjectTypes.FileTransfer : ProjectTypes.Unity;
                 // The flags are stored as the text "1" or "0". Anything other than "1" reads as
                 // false.
                 var ownerFlag = projectData.Tables[0].Rows[0]["Owner"].ToString() == "1";

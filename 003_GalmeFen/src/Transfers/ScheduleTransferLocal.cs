@@ -108,7 +108,7 @@ public class ScheduleTransferLocal : IScheduleTransferLocal
                 },
                 new DataParameter
                 {
-                    Key = "$transferType", Value = (transferType == TransferTypes.SyncUp ? "SYNCUP" : "SYNCDOWN")
+                    Key = "$transferType", Value = (transferType == TransferTypes.Upload ? "SYNCUP" : "SYNCDOWN")
                 },
                 new DataParameter
                 {

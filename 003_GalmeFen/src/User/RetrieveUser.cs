@@ -200,15 +200,15 @@ internal class RetrieveUser : IRetrieveUser
             }
 
             return new UserModel(
-                loginToken: loginToken, 
-                displayName: displayName, 
-                loggedIn: loggedIn, 
-                subscription: subscription, 
-                owner: owner, 
-                storage: storage, 
-                storageUsed: storageUsed, 
-                firstUploadComplete: firstUploadComplete,
-                ownedProjects: ownedProjectTokens);
+                _loginToken: loginToken, 
+                _displayName: displayName, 
+                _loggedIn: loggedIn, 
+                _subscription: subscription, 
+                _owner: owner, 
+                _storage: storage, 
+                _storageUsed: storageUsed, 
+                _firstUploadComplete: firstUploadComplete,
+                _ownedProjects: ownedProjectTokens);
         }
         catch
         {

@@ -1,4 +1,4 @@
-using PelmerexDownload;
+using static ZenvoLix.Transfer.PelmerexDownload;
 using ZenvoLix.Transfer.Models;
 
 namespace ZenvoLix.Transfer.RollBack {

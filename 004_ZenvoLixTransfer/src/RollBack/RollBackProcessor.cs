@@ -1,6 +1,6 @@
-using PelmerexDownload;
+using static ZenvoLix.Transfer.PelmerexDownload;
 using ZenvoLix.Transfer.Models;
-using PelmerexUpload;
+using static ZenvoLix.Transfer.PelmerexUpload;
 
 namespace ZenvoLix.Transfer.RollBack {
     /// <summary>

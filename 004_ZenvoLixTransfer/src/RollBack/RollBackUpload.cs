@@ -1,5 +1,5 @@
 using ZenvoLix.Transfer.Models;
-using PelmerexUpload;
+using static ZenvoLix.Transfer.PelmerexUpload;
 
 namespace ZenvoLix.Transfer.RollBack {
     /// <summary>

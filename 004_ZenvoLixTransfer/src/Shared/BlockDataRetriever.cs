@@ -60,7 +60,7 @@ internal class BlockDataRetriever(IDataAccessor _dataAccessor) : IBlockDataRetri
 
         try
         {
-            DataSet? dataSet = this._dataAccessor.Retrieve(new DataRequest(sql, parameters, null), "");
+            DataSet? dataSet = _dataAccessor.Retrieve(new DataRequest(sql, parameters, null), "");
             // No block in this status yields null, which callers read as none left.
             if (dataSet == null || dataSet.Tables.Count == 0 || dataSet.Tables[0].Rows.Count == 0)
             {

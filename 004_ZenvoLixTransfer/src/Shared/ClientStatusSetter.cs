@@ -41,7 +41,7 @@ internal class ClientStatusSetter(IDataAccessor _dataAccessor) : IClientStatusSe
         try
         {
             // Status is written as given; no check that it is a known value.
-            this._dataAccessor.Execute([new DataRequest(sql, parameters, null)], "");
+            _dataAccessor.Execute([new DataRequest(sql, parameters, null)], "");
         }
         catch
         {

@@ -73,7 +73,7 @@ internal class ErrorHandler(IDataAccessor _dataAccessor) : IErrorHandler
 
         try
         {
-            this._dataAccessor.Execute([new DataRequest(sql, parameters, null)], "");
+            _dataAccessor.Execute([new DataRequest(sql, parameters, null)], "");
         }
         catch
         {
@@ -141,7 +141,7 @@ internal class ErrorHandler(IDataAccessor _dataAccessor) : IErrorHandler
 
         try
         {
-            this._dataAccessor.Execute(requests, "");
+            _dataAccessor.Execute(requests, "");
         }
         catch
         {
@@ -173,7 +173,7 @@ internal class ErrorHandler(IDataAccessor _dataAccessor) : IErrorHandler
 
         try
         {
-            DataSet? dataSet = this._dataAccessor.Retrieve(new DataRequest(sql, parameters, null), "");
+            DataSet? dataSet = _dataAccessor.Retrieve(new DataRequest(sql, parameters, null), "");
             // Anything but exactly one row counts as no error, not critical.
             if (dataSet != null && dataSet.Tables.Count > 0 && dataSet.Tables[0].Rows.Count == 1)
             {

@@ -79,7 +79,7 @@ internal class BlockStatusUpdater : IBlockStatusUpdater
 
         try
         {
-            _ = _dataAccessor.Execute(transactionList);
+            _dataAccessor.Execute(transactionList);
         }
         catch
         {
@@ -136,7 +136,7 @@ internal class BlockStatusUpdater : IBlockStatusUpdater
 
         try
         {
-            _ = _dataAccessor.Execute([new DataRequest(strSQL, args)]);
+            _dataAccessor.Execute([new DataRequest(strSQL, args)]);
         }
         catch
         {

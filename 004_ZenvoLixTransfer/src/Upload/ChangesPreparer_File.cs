@@ -129,7 +129,7 @@ internal class ChangesPreparer_File : IChangesPreparer
 
         try
         {
-            _ = _dataAccessor.Execute(transactionList);
+            _dataAccessor.Execute(transactionList);
         }
         catch
         {

@@ -106,7 +106,7 @@ internal class ChangesPreparer_Folder : IChangesPreparer
 
         try
         {
-            _ = _dataAccessor.Execute(transactionList);
+            _dataAccessor.Execute(transactionList);
         }
         catch
         {

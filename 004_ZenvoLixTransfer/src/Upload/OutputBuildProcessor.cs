@@ -45,14 +45,14 @@ internal class OutputBuildProcessor([FromKeyedServices("folder")] ITransferListR
     {
         try
         {
-            this._subStageProcessor.ClearMessages(transferData);
+            _subStageProcessor.ClearMessages(transferData);
 
             // Folder and file lists are read separately by status; "Active" means to upload,
             // "Deleted" means to remove.
-            List<string> uploadFolders = this._folderDataRetrieve.GetTransferList(transferData, "Active");
-            List<string> deleteFolders = this._folderDataRetrieve.GetTransferList(transferData, "Deleted");
-            List<string> uploadFiles = this._fileDataRetrieve.GetTransferList(transferData, "Active");
-            List<string> deleteFiles = this._fileDataRetrieve.GetTransferList(transferData, "Deleted");
+            List<string> uploadFolders = _folderDataRetrieve.GetTransferList(transferData, "Active");
+            List<string> deleteFolders = _folderDataRetrieve.GetTransferList(transferData, "Deleted");
+            List<string> uploadFiles = _fileDataRetrieve.GetTransferList(transferData, "Active");
+            List<string> deleteFiles = _fileDataRetrieve.GetTransferList(transferData, "Deleted");
 
             // Returning false tells the caller there is nothing to sync, so no output is built and
             // no list file is written.
@@ -69,42 +69,42 @@ internal class OutputBuildProcessor([FromKeyedServices("folder")] ITransferListR
             // entries of their own.
             if (uploadFolders.Count > 0)
             {
-                uploadFiles.Add(this._specialFile.CreateFile(transferData, OutputBuildProcessor.UploadFoldersExtension,
+                uploadFiles.Add(_specialFile.CreateFile(transferData, OutputBuildProcessor.UploadFoldersExtension,
                     uploadFolders));
             }
 
             if (deleteFolders.Count > 0)
             {
-                uploadFiles.Add(this._specialFile.CreateFile(transferData, OutputBuildProcessor.DeleteFoldersExtension,
+                uploadFiles.Add(_specialFile.CreateFile(transferData, OutputBuildProcessor.DeleteFoldersExtension,
                     deleteFolders));
             }
 
             if (deleteFiles.Count > 0)
             {
-                uploadFiles.Add(this._specialFile.CreateFile(transferData, OutputBuildProcessor.DeleteFilesExtension,
+                uploadFiles.Add(_specialFile.CreateFile(transferData, OutputBuildProcessor.DeleteFilesExtension,
                     deleteFiles));
             }
 
             // The list files must still exist here because the builder receives their paths;
             // deleting them earlier would hand it missing files.
-            this._outputBuilder.BuildOutput(transferData, uploadFiles);
+            _outputBuilder.BuildOutput(transferData, uploadFiles);
 
             // Cleanup checks the same counts used at creation, so only files written in this call
             // are removed. If BuildOutput throws, these deletes are skipped and the files stay on
             // disk.
             if (uploadFolders.Count > 0)
             {
-                this._specialFile.DeleteFile(transferData, OutputBuildProcessor.UploadFoldersExtension);
+                _specialFile.DeleteFile(transferData, OutputBuildProcessor.UploadFoldersExtension);
             }
 
             if (deleteFolders.Count > 0)
             {
-                this._specialFile.DeleteFile(transferData, OutputBuildProcessor.DeleteFoldersExtension);
+                _specialFile.DeleteFile(transferData, OutputBuildProcessor.DeleteFoldersExtension);
             }
 
             if (deleteFiles.Count > 0)
             {
-                this._specialFile.DeleteFile(transferData, OutputBuildProcessor.DeleteFilesExtension);
+                _specialFile.DeleteFile(transferData, OutputBuildProcessor.DeleteFilesExtension);
             }
 
             return true;

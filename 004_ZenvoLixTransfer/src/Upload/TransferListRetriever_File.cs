@@ -38,7 +38,7 @@ internal class TransferListRetriever_File(IDataAccessor _dataAccessor) : ITransf
 
         try
         {
-            DataSet? dataSet = this._dataAccessor.Retrieve(new DataRequest(sql, parameters, null), "");
+            DataSet? dataSet = _dataAccessor.Retrieve(new DataRequest(sql, parameters, null), "");
             // No result set is treated as an empty list, not as a failure.
             if (dataSet == null || dataSet.Tables.Count == 0)
             {

@@ -35,7 +35,7 @@ internal class TransferListRetriever_Folder(IDataAccessor _dataAccessor) : ITran
 
         try
         {
-            DataSet? dataSet = this._dataAccessor.Retrieve(new DataRequest(sql, parameters, null), "");
+            DataSet? dataSet = _dataAccessor.Retrieve(new DataRequest(sql, parameters, null), "");
             if (dataSet == null || dataSet.Tables.Count == 0)
             {
                 return [];

@@ -38,7 +38,7 @@ internal class TransferTimeRetriever(IDataAccessor _dataAccessor) : ITransferTim
 
         try
         {
-            DataSet? dataSet = this._dataAccessor.Retrieve(new DataRequest(sql, parameters, null), "");
+            DataSet? dataSet = _dataAccessor.Retrieve(new DataRequest(sql, parameters, null), "");
             // With no earlier SYNCUP for the project, a fixed early date is returned so every
             // later change counts as newer.
             if (dataSet == null

@@ -31,7 +31,7 @@ internal class TransferTimeSetter(IDataAccessor _dataAccessor) : ITransferTimeSe
             ];
 
             // An unknown SyncID updates no rows without an error.
-            this._dataAccessor.Execute([new DataRequest(sql, parameters, null)], "");
+            _dataAccessor.Execute([new DataRequest(sql, parameters, null)], "");
         }
         catch
         {

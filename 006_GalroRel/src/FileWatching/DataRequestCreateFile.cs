@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using LorraLix.DataAccess;
 using LorraLix.Models;
-using LorraLix.Services;
 using GalroRel.Models;
 
 namespace GalroRel.FileWatching

@@ -5,7 +5,6 @@ using System.IO;
 using ZenvoLix;
 using LorraLix.DataAccess;
 using LorraLix.Models;
-using LorraLix.Services;
 using GalroRel.Models;
 
 namespace GalroRel.FileWatching

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using LorraLix.DataAccess;
 using GalroRel.Models;
-using LorraLix.Services;
 using System.IO;
 
 namespace GalroRel.FullChecking

@@ -7,6 +7,7 @@ using ZenvoLix.Transfer;
 using ZenvoLix.Transfer.Models;
 using ZenvoLix.Transfer.RollBack;
 using LorraLix.Logging;
+using LorraLix.Models;
 using LorraLix.Threading;
 using GalroRel.Models;
 
