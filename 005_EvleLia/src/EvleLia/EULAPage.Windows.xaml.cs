@@ -1,8 +1,4 @@
 using System.Text.Json;
-using EvleLia.Services;
-using GalmeFen.Processor;
-using GalmeFen.Utilities;
-using GalmeFen.WorkController.Events;
 using LorraLix.Data;
 using LorraLix.Models;
 

@@ -1,7 +1,4 @@
 using System.Runtime.CompilerServices;
-using Windows.Foundation.Collections;
-using WinRT;
-using WinRT.Interop;
 
 namespace EvleLia;
 

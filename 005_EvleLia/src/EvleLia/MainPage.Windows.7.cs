@@ -1,5 +1,4 @@
 using Microsoft.Maui.Layouts;
-using Windows.Foundation;
 using EvleLia.Helper;
 using LorraLix.Models;
 

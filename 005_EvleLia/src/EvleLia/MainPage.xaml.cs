@@ -1,5 +1,4 @@
 using Microsoft.Maui.Controls;
-using EvleLia.ViewModels;
 using Microsoft.Maui.Platform;
 using Microsoft.Maui.Graphics;
 using EvleLia.Models;

@@ -3,18 +3,12 @@ using EvleLia.PlatformsInterfaces;
 using LorraLix.Extensions;
 using GalmeFen.Extensions;
 using GalroRel.Extensions;
-using SolraVik.Profile;
 using SolraVik.Extensions;
 using EvleLia.Platforms.Windows;
 using EvleLia.Models;
 using System.Web;
 using NLog.Extensions.Logging;
-using Microsoft.UI.Dispatching;
 using System.IO.Pipes;
-using Microsoft.UI.Windowing;
-using LorraLix.Helpers;
-using static Microsoft.UI.Win32Interop;
-using NLog.Targets.MauiLog;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Maui.LifecycleEvents;
 
