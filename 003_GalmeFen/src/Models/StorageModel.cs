@@ -17,6 +17,13 @@ public class StorageModel
         IsOwner = _isOwner;
     }
 
+    /// <summary>
+    /// A check that needs no storage figures, such as before a download.
+    /// </summary>
+    public StorageModel(Guid _storageCheckToken, bool _passed) : this(_storageCheckToken, _passed, 0, 0, false)
+    {
+    }
+
     public Guid StorageCheckToken { get; private set; }
     public bool Passed { get; private set; }
     public long StorageRequired { get; private set; }

@@ -8,6 +8,14 @@ namespace EvleLia.Models
 
         public ShareFolderUser() { }
 
+        public ShareFolderUser(string uniqueID, string email, bool newUser, bool canDelete)
+        {
+            UniqueID = uniqueID;
+            Email = email;
+            _newUser = newUser;
+            CanDelete = canDelete;
+        }
+
         public string Email { get; set; }
         public string UniqueID { get; set; }
 
