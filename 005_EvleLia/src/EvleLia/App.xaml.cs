@@ -5,7 +5,6 @@ using NLog.Targets;
 
 using LorraLix.Data;
 using LorraLix.Models;
-using LorraLix.Utilities;
 
 namespace EvleLia;
 
@@ -13,6 +12,14 @@ public partial class App : Application
 {
     private const int _Height = 757;
     private const int _Width = 1033;
+
+    public App()
+    {
+        InitializeComponent();
+        // The default database, EULA and exclusions are copied to local data before CreateWindow
+        // first loads the settings.
+        LocalSettings.SetLocalData();
+    }
 
     protected override Window CreateWindow(IActivationState activationState)
     {
@@ -94,9 +101,8 @@ public partial class App : Application
         public static void SetLocalDirectory(string resourceFileName, string deviceFile)
         {
             using var fileStream = File.OpenWrite(deviceFile);
-            // Blocks on a Task.Run wrapper so the package asset opens synchronously without
-            // resuming on the caller's context.
-            using var stream = Task.Run(async () => await FileSystem.OpenAppPackageFileAsync(resourceFileName)).ConfigureAwait(false).GetAwaiter().GetResult();
+            // The package files of an unpackaged app stand in its own folder.
+            using var stream = File.OpenRead(Path.Combine(AppContext.BaseDirectory, resourceFileName));
 
             using BinaryWriter bw = new BinaryWriter(fileStream);
             using BinaryReader br = new BinaryReader(stream);

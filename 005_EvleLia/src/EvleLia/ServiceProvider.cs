@@ -17,7 +17,7 @@ namespace EvleLia
 #elif IOS || MACCATALYST
 			MauiUIApplicationDelegate.Current.Services;
 #else
-			null;
+			IPlatformApplication.Current?.Services;
 		#endif
     }
 }

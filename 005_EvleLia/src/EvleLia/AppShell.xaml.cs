@@ -1,0 +1,9 @@
+namespace EvleLia;
+
+public partial class AppShell : Shell
+{
+    public AppShell()
+    {
+        InitializeComponent();
+    }
+}
