@@ -4,7 +4,6 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 using System;
 using EvleLia.Controls;
-using EvleLia.Globals;
 using EvleLia.Helper;
 using EvleLia.Models;
 using EvleLia.PlatformsInterfaces;
@@ -14,9 +13,6 @@ using GalmeFen.Models;
 using GalmeFen.Product;
 using GalmeFen.Projects;
 using LorraLix.Exceptions;
-using LorraLix.Globals;
-using LorraLix.Helper;
-using LorraLix.Ipc;
 using LorraLix.Logging;
 
 public partial class MainPage : ContentPage
@@ -595,17 +591,17 @@ public partial class MainPage : ContentPage
                 {
                     // Only an Ok result loads the share form; every other result shows an alert
                     // and leaves the current form as it is.
-                    case PathAuthentication.Ok: DisplayAllowedProject(folderPath); break;
-                    case PathAuthentication.ChildProject:
+                    case PathAuthentication.Allowed: DisplayAllowedProject(folderPath); break;
+                    case PathAuthentication.SubFolder:
                         await DisplayAlert(_uiLanguage.GetDisplayText("ShareFolder_Browse_Title"), _uiLanguage.GetDisplayText("ShareFolderExists_Label_Main"), "OK");
                         break;
-                    case PathAuthentication.ParentProject:
+                    case PathAuthentication.ParentFolder:
                         await DisplayAlert(_uiLanguage.GetDisplayText("ShareFolder_Browse_Title"), _uiLanguage.GetDisplayText("ShareFolderParent_Label_Main"), "OK");
                         break;
-                    case PathAuthentication.RestrictedFolder:
+                    case PathAuthentication.Restricted:
                         await DisplayAlert(_uiLanguage.GetDisplayText("ShareFolder_Browse_Title"), _uiLanguage.GetDisplayText("ShareFolderRestricted_Label_Main"), "OK");
                         break;
-                    case PathAuthentication.FolderSpace:
+                    case PathAuthentication.FolderEndsWithSpace:
                         await DisplayAlert(_uiLanguage.GetDisplayText("ShareFolder_Browse_Title"), _uiLanguage.GetDisplayText("ShareFolderFolderSpace_Label_Main"), "OK");
                         break;
                     default:
@@ -642,7 +638,7 @@ public partial class MainPage : ContentPage
                 }
                 else
                 {
-                    if (currentProject.ProjectType == ProjectTypes.Upload) { ProcessRadioWithTextClicked(TransferTypeFileBtn); }
+                    if (currentProject.ProjectType == ProjectTypes.FileTransfer) { ProcessRadioWithTextClicked(TransferTypeFileBtn); }
                     else { ProcessRadioWithTextClicked(TransferTypeUnityBtn); }
                     ToggleLockedControls(false);
 

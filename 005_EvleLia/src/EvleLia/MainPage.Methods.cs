@@ -323,7 +323,7 @@ public partial class MainPage : ContentPage
             var currentProject = ProjectData.Where(project => project.ProjectFolder == _shareProjectFolder).FirstOrDefault();
             if (currentProject != null && currentProject.LastTransferCriticalError)
             {
-                _ = await DisplayAlert(
+                await DisplayAlert(
                     _uiLanguage.GetDisplayText("ShareFolder_Share_Title"),
                     _uiLanguage.GetDisplayText("ShareFolder_Browse_CriticalError"),
                     "OK");
@@ -332,16 +332,16 @@ public partial class MainPage : ContentPage
                 return;
             }
 
-            var chosenShareType = GalmeFen.Helper.ProjectTypes.FileBasedProject;
+            var chosenShareType = GalmeFen.Helper.ProjectTypes.FileTransfer;
             if (TransferTypeUnityBtn.Checked)
             {
-                chosenShareType = GalmeFen.Helper.ProjectTypes.UnityProject;
+                chosenShareType = GalmeFen.Helper.ProjectTypes.Unity;
             }
 
             // A Unity share is only allowed when the folder is recognised as a Unity project.
-            if (chosenShareType == GalmeFen.Helper.ProjectTypes.UnityProject && !ServiceProvider!.GetService<GalmeFen.Authentication.IAuthenticateUnity>()!.IsUnity(_shareProjectFolder))
+            if (chosenShareType == GalmeFen.Helper.ProjectTypes.Unity && !ServiceProvider!.GetService<GalmeFen.Authentication.IAuthenticateUnity>()!.IsUnity(_shareProjectFolder))
             {
-                _ = await DisplayAlert(
+                await DisplayAlert(
                     _uiLanguage.GetDisplayText("ShareFolder_Share_Title"),
                     _uiLanguage.GetDisplayText("ShareFolder_Share_InvalidUnity"),
                     "OK");
@@ -354,7 +354,7 @@ public partial class MainPage : ContentPage
             // is then required.
             if (ShareUsers.Count > 1 && string.IsNullOrEmpty(ShareProjectMessage.Text))
             {
-                _ = await DisplayAlert(
+                await DisplayAlert(
                     _uiLanguage.GetDisplayText("ShareFolder_Share_Title"),
                     _uiLanguage.GetDisplayText("ShareFolder_Share_MissingMessage"),
                     "OK");
@@ -431,7 +431,7 @@ public partial class MainPage : ContentPage
                     // on success; any other value is treated as an error.
                     if (purchaseToken == "LOGINFAIL")
                     {
-                        _ = await DisplayAlert(
+                        await DisplayAlert(
                             _uiLanguage.GetDisplayText("ShareFolder_Share_Title"),
                             _uiLanguage.GetDisplayText("ShareFolder_Purchase_LoginError"),
                             "OK");
@@ -441,7 +441,7 @@ public partial class MainPage : ContentPage
                     }
                     else if (!Guid.TryParse(purchaseToken, out Guid commandGuid))
                     {
-                        _ = await DisplayAlert(
+                        await DisplayAlert(
                             _uiLanguage.GetDisplayText("ShareFolder_Share_Title"),
                             _uiLanguage.GetDisplayText("ShareFolder_Purchase_Error"),
                             "OK");
@@ -463,7 +463,7 @@ public partial class MainPage : ContentPage
                 }
                 else
                 {
-                    _ = await DisplayAlert(
+                    await DisplayAlert(
                         _uiLanguage.GetDisplayText("ShareFolder_Share_Title"),
                         string.Format(_uiLanguage.GetDisplayText("SpaceRequired_Share_NotOwner"), storageModel.StorageDeficit),
                         "OK");
@@ -514,13 +514,13 @@ public partial class MainPage : ContentPage
                 storageSpaceRequired = 1;
             }
 
-            // The transfer is only scheduled when validation returns Allowed; otherwise the flow
+            // The transfer is only scheduled when validation returns Pass; otherwise the flow
             // still clears the share state and moves on to the uploads view.
-            if (await ServiceProvider!.GetService<GalmeFen.Transfers.IValidateTransferRequest>()!.ValidateAsync(currentProject.ProjectUserToken, GalmeFen.Helper.TransferTypes.InitialCopy, _settings!, storageModel) == GalmeFen.Models.ValidateTransferRequestResult.Allowed)
+            if (await ServiceProvider!.GetService<GalmeFen.Transfers.IValidateTransferRequest>()!.ValidateAsync(currentProject.ProjectUserToken, GalmeFen.Helper.TransferTypes.Upload, _settings!, storageModel) == GalmeFen.Models.ValidateTransferRequestResult.Pass)
             {
                 await ServiceProvider!.GetService<GalmeFen.Transfers.IScheduleTransferLocal>()!.CreateAsync(
                     currentProject.ProjectUserToken,
-                    GalmeFen.Helper.TransferTypes.InitialCopy,
+                    GalmeFen.Helper.TransferTypes.Upload,
                     storageSpaceRequired,
                     ShareProjectMessage.Text,
                     true
@@ -560,30 +560,30 @@ public partial class MainPage : ContentPage
             // strings pick the alert shown.
             if (ex.Message == "LOGINTOKEN" || ex.Message == "LOGINFAIL")
             {
-                _ = await DisplayAlert(
+                await DisplayAlert(
                     _uiLanguage.GetDisplayText("ShareFolder_Share_Title"),
                     _uiLanguage.GetDisplayText("ShareFolder_Share_LoginToken"),
                     "OK");
             }
             else if (ex.Message == "SUBFAIL")
             {
-                _ = await DisplayAlert(
+                await DisplayAlert(
                     _uiLanguage.GetDisplayText("ShareFolder_Share_Title"),
                     _uiLanguage.GetDisplayText("ShareFolder_Share_SubFail"),
                     "OK");
             }
             else if (ex.Message == "OTHEROWNER")
             {
-                _ = await DisplayAlert(
+                await DisplayAlert(
                    _uiLanguage.GetDisplayText("ShareFolder_Share_Title"),
                    _uiLanguage.GetDisplayText("ShareFolder_Browse_AnotherOwner"),
                    "OK");
             }
             else
             {
-                _ = await DisplayAlert(
+                await DisplayAlert(
                     _uiLanguage.GetDisplayText("ShareFolder_Share_Title"),
-                    _uiLanguage.GetDisplayText(ex, GalmeFen.Language.ExceptionType.Warning, "ShareFolder_Register"),
+                    _uiLanguage.GetDisplayText(ex, GalmeFen.Language.ExceptionType.Api, "ShareFolder_Register"),
                     "OK");
             }
         }
@@ -618,11 +618,11 @@ public partial class MainPage : ContentPage
                         {
                             if (foundControl.StyleId == ShareTypeOneWay)
                             {
-                                typeSelection = GalmeFen.Helper.ShareTypes.ShareOneWay;
+                                typeSelection = GalmeFen.Helper.ShareTypes.OneWay;
                             }
                             else if (foundControl.StyleId == ShareTypeTwoWay)
                             {
-                                typeSelection = GalmeFen.Helper.ShareTypes.ShareBidirectional;
+                                typeSelection = GalmeFen.Helper.ShareTypes.TwoWay;
                             }
                             else if (foundControl.StyleId == ShareTypeBlocked)
                             {
@@ -760,7 +760,7 @@ public partial class MainPage : ContentPage
 
             await DisplayAlert(
                 _uiLanguage.GetDisplayText("ShareFolderSub_Button_Subscribe"),
-                _uiLanguage.GetDisplayText(ex, GalmeFen.Language.ExceptionType.Warning, "ShareFolder_Subscribe"),
+                _uiLanguage.GetDisplayText(ex, GalmeFen.Language.ExceptionType.Api, "ShareFolder_Subscribe"),
                 "OK");
         }
 

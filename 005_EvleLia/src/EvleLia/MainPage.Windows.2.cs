@@ -5,33 +5,21 @@ using Microsoft.Maui.Storage;
 using System.Text.Json;
 using System.Diagnostics;
 using System.Web;
-using EvleLia.PlatformSpecific;
-using EvleLia.Services;
 using GalmeFen.Authentication;
 using GalmeFen.Helper;
-using GalmeFen.Activate;
 using GalmeFen.Language;
 using GalmeFen.Models;
 using GalmeFen.Product;
 using GalmeFen.Projects;
-using GalmeFen.Projects.Models;
-using GalmeFen.ProjectSchedule;
-using GalmeFen.ShareProject;
-using GalmeFen.ShareProject.Models;
 using GalmeFen.User;
-using GalmeFen.WorkController;
 using LorraLix.Exceptions;
 using System.Net.Http;
 using GalmeFen.Transfers;
 using EvleLia.Controls;
-using EvleLia.Behaviours;
 using System.Net;
 using System.Runtime.CompilerServices;
-using GalmeFen.Exceptions;
 using EvleLia.PlatformsInterfaces;
-using LorraLix.UpdaterCommand.Utility;
 
-#if WINDOWS
 namespace EvleLia;
 
 public partial class MainPage : ContentPage
@@ -191,6 +179,43 @@ public partial class MainPage : ContentPage
         catch
         {
             throw;
+        }
+    }
+
+    /// <summary>
+    /// A transfer has started: the one that ran before it is finished as when no transfer follows,
+    /// and the project's row becomes the running transfer, holding the amount in transfer on the
+    /// side that moves.
+    /// </summary>
+    private async Task SetupRunningTransferAsync(GalmeFen.Models.TransferStatusModel transferStatus)
+    {
+        try
+        {
+            await ResetRunningTransferDisplayAsync(ServiceProvider.GetService<ITransferStatusLocal>());
+
+            var runningProject = ProjectData.FirstOrDefault(item => item.ProjectUserToken == transferStatus.ProjectUserToken);
+            if (runningProject == null)
+            {
+                return;
+            }
+
+            var runningTransfer = AddUpdloadDownloadAvailable(runningProject);
+            if (transferStatus.SyncType == TransferTypes.Upload)
+            {
+                runningTransfer.UploadData.SetTransferAmount(transferStatus.TransferAmount);
+            }
+            else
+            {
+                runningTransfer.DownloadData.SetTransferAmount(transferStatus.TransferAmount);
+            }
+            runningTransfer.SetCriticalErrorStatus(transferStatus.IsCriticalError);
+
+            _runningTransfer = runningTransfer;
+            SetAllUploadDownloadStyles();
+        }
+        finally
+        {
+            _settingUpTransfer = false;
         }
     }
 
@@ -571,7 +596,7 @@ public partial class MainPage : ContentPage
             var emailMessage = GetTransferMessage(uploadButton.ProjectUserToken);
 
             var validateResult = await ServiceProvider.GetService<IValidateTransferRequest>().ValidateAsync(uploadProject.ProjectUserToken, TransferTypes.Upload, _settings, storageModel);
-            if (validateResult == ValidateTransferRequestResult.Success)
+            if (validateResult == ValidateTransferRequestResult.Pass)
             {
                 await ServiceProvider.GetService<IScheduleTransferLocal>().CreateAsync(uploadProject.ProjectUserToken, TransferTypes.Upload, storageModel.StorageRequired, emailMessage, false);
             }
@@ -594,7 +619,7 @@ public partial class MainPage : ContentPage
         {
             try { _logger?.Log("Error OnUploadButtonClickedAsync. " + exp.Message); } catch { }
 
-            await DisplayAlert(_uiLanguage.GetDisplayText("Main_SyncUp_Title"), _uiLanguage.GetDisplayText(exp, ExceptionType.Language, "Main_SyncUp"), "OK");
+            await DisplayAlert(_uiLanguage.GetDisplayText("Main_SyncUp_Title"), _uiLanguage.GetDisplayText(exp, ExceptionType.Api, "Main_SyncUp"), "OK");
 
             ToggleAllUploadDownloadButtons(true);
         }
@@ -634,7 +659,7 @@ public partial class MainPage : ContentPage
             var emailMessage = GetTransferMessage(downloadButton.ProjectUserToken);
 
             var validateResult = await ServiceProvider.GetService<IValidateTransferRequest>().ValidateAsync(downloadButton.ProjectUserToken, TransferTypes.Download, _settings, new StorageModel(Guid.NewGuid(), true));
-            if (validateResult == ValidateTransferRequestResult.Success)
+            if (validateResult == ValidateTransferRequestResult.Pass)
             {
                 await ServiceProvider.GetService<IScheduleTransferLocal>().CreateAsync(downloadButton.ProjectUserToken, TransferTypes.Download, downloadData.DownloadData.Amount, emailMessage, false);
             }
@@ -657,7 +682,7 @@ public partial class MainPage : ContentPage
         {
             try { _logger?.Log("Error OnDownloadButtonClickedAsync. " + exp.Message); } catch { }
 
-            await DisplayAlert(_uiLanguage.GetDisplayText("Main_SyncDown_Title"), _uiLanguage.GetDisplayText(exp, ExceptionType.Language, "Main_SyncDown"), "OK");
+            await DisplayAlert(_uiLanguage.GetDisplayText("Main_SyncDown_Title"), _uiLanguage.GetDisplayText(exp, ExceptionType.Api, "Main_SyncDown"), "OK");
 
             ToggleAllUploadDownloadButtons(true);
         }
@@ -669,28 +694,28 @@ public partial class MainPage : ContentPage
 
         switch (failResult)
         {
-            case ValidateTransferRequestResult.SqlError:
+            case ValidateTransferRequestResult.FailGeneric:
                 error = _uiLanguage.GetDisplayText("Main_Sync_SQLError");
                 break;
-            case ValidateTransferRequestResult.UploadSizeTooLarge:
+            case ValidateTransferRequestResult.FailStorage:
                 error = _uiLanguage.GetDisplayText("Main_SyncUp_FileSize");
                 break;
-            case ValidateTransferRequestResult.UploadNotAvailableOpen:
+            case ValidateTransferRequestResult.FailUploadBlocked:
                 error = _uiLanguage.GetDisplayText("Main_SyncUp_Denied");
                 break;
-            case ValidateTransferRequestResult.DownloadNotAvailableOpen:
+            case ValidateTransferRequestResult.FailDownloadBlocked:
                 error = _uiLanguage.GetDisplayText("Main_SyncDown_Denied");
                 break;
-            case ValidateTransferRequestResult.ReleaseInProgress:
+            case ValidateTransferRequestResult.FailReleaseInProgress:
                 error = _uiLanguage.GetDisplayText("Main_Sync_ReleaseInProgress");
                 break;
-            case ValidateTransferRequestResult.DownloadRequiresUpdate:
+            case ValidateTransferRequestResult.FailDownloadRequired:
                 error = _uiLanguage.GetDisplayText("Main_SyncDown_DownRequired");
                 break;
-            case ValidateTransferRequestResult.TransferNotAvailableWithTeam:
+            case ValidateTransferRequestResult.FailTeamLeader:
                 error = _uiLanguage.GetDisplayText("Main_Sync_TeamLeader");
                 break;
-            case ValidateTransferRequestResult.ProjectNotAvailable:
+            case ValidateTransferRequestResult.FailProjectNotExists:
                 error = _uiLanguage.GetDisplayText("Main_Sync_ProjectUnavailable");
                 break;
         }
@@ -864,4 +889,3 @@ public partial class MainPage : ContentPage
     }
 #endregion
 }
-#endif

@@ -173,6 +173,9 @@ namespace EvleLia
             }
         }
 
+        [DllImport("user32.dll")]
+        private static extern bool SetForegroundWindow(IntPtr hWnd);
+
         private async Task ProcessProtocolFullRegistrationAsync(string accessToken)
         {
             try
@@ -583,7 +586,7 @@ namespace EvleLia
                             continue;
                         }
 
-                        ProjectUserModel currentUser = project.ProjectUsers.FirstOrDefault(item => item.ProjectUserTokenExternal == currEvent.ExternalToken);
+                        ProjectUserModel currentUser = project.ProjectUsers.FirstOrDefault(item => item.ExternalToken == currEvent.ExternalToken);
                         if (currEvent.IsActive == true && currentUser == null)
                         {
                             // ShareType comes in as a raw value. Undefined values are skipped so
@@ -609,10 +612,10 @@ namespace EvleLia
                             // keep whatever the ProjectUserModel constructor sets.
                             switch (currentUser.ShareType)
                             {
-                                case ShareTypes.OneWayDownload:
+                                case ShareTypes.OneWay:
                                     currentUser.ShareTypeDescription = "1-way";
                                     break;
-                                case ShareTypes.TwoWayUploadDownload:
+                                case ShareTypes.TwoWay:
                                     currentUser.ShareTypeDescription = "2-way";
                                     break;
                                 case ShareTypes.Blocked:
@@ -627,7 +630,7 @@ namespace EvleLia
 
                         // After every event, any user whose external token is not a GUID is
                         // removed from the project, including users added earlier.
-                        List<ProjectUserModel> invalidCurrentUsers = project.ProjectUsers.FindAll(item => !Guid.TryParse(item.ProjectUserTokenExternal, out Guid valueGuid));
+                        List<ProjectUserModel> invalidCurrentUsers = project.ProjectUsers.FindAll(item => !Guid.TryParse(item.ExternalToken, out Guid valueGuid));
                         foreach (ProjectUserModel invalidCurrentUser in invalidCurrentUsers)
                         {
                             project.ProjectUsers.Remove(invalidCurrentUser);

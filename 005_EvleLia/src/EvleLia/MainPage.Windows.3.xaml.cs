@@ -1,9 +1,6 @@
 using System.IO;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Storage;
-using EvleLia.Services;
-using EvleLia.ViewModels;
-using GalmeFen.Payment;
 using Task = System.Threading.Tasks.Task;
 
 namespace EvleLia;
@@ -11,41 +8,39 @@ namespace EvleLia;
 public partial class MainPage : ContentPage
 {
 
-    private async Task AskUserForUpdate(string title, string message, string versionToken)
+    /// <summary>
+    /// The user has agreed to update: downloads the installer for the version token, starts it and
+    /// quits.
+    /// </summary>
+    private async Task PerformPelmerexUpdate(string versionToken)
     {
         try
         {
-            bool answer = await DisplayAlert(title, message, "Yes", "No");
-            if (answer)
-            {
-                // Any failure below leaves the update notice showing, with the main screen still
-                // hidden.
-                HeaderContent.IsVisible = false;
-                LogInOut.IsVisible = false;
-                MainMenuList.IsVisible = false;
-                ProgressBarContent.IsVisible = false;
-                ProgressBarSeparator.IsVisible = false;
-                ClearMenuContent();
-                Content_PrepareUpdate.IsVisible = true;
+            // Any failure below leaves the update notice showing, with the main screen still
+            // hidden.
+            HeaderContent.IsVisible = false;
+            LogInOut.IsVisible = false;
+            MainMenuList.IsVisible = false;
+            ProgressBarContent.IsVisible = false;
+            ProgressBarSeparator.IsVisible = false;
+            ClearMenuContent();
+            Content_PrepareUpdate.IsVisible = true;
 
 
-                string updateDir = Path.Combine(FileSystem.Current.CacheDirectory, "Local", "FenroNia",
-                    "PelmerexTemp", "Update");
-                string fileNameBase = "Windows";
-                string extension = ".msix";
+            string updateDir = Path.Combine(FileSystem.Current.CacheDirectory, "Local", "FenroNia",
+                "PelmerexTemp", "Update");
+            string fileNameBase = "Windows";
+            string extension = ".msix";
 
-                // The download needs the nested cache folder to exist; CreateDirectory does
-                // nothing when it is already there.
-                Directory.CreateDirectory(updateDir);
-                await DownloadInstallerAsync(versionToken, updateDir, fileNameBase, extension);
-                ProcessInstaller(updateDir);
-                StopInternalProcesses();
-                // The app quits only after the installer has been handed off and background work
-                // stopped, so nothing keeps running against files the update replaces.
-                Microsoft.Maui.Controls.Application.Current?.Quit();
-
-            }
-         
+            // The download needs the nested cache folder to exist; CreateDirectory does
+            // nothing when it is already there.
+            Directory.CreateDirectory(updateDir);
+            await DownloadInstallerAsync(versionToken, updateDir, fileNameBase, extension);
+            ProcessInstaller(updateDir);
+            StopInternalProcesses();
+            // The app quits only after the installer has been handed off and background work
+            // stopped, so nothing keeps running against files the update replaces.
+            Microsoft.Maui.Controls.Application.Current?.Quit();
         }
         catch (Exception ex)
         {
@@ -53,7 +48,7 @@ public partial class MainPage : ContentPage
             {
                 // Logging is wrapped separately so a failing logger cannot throw out of this async
                 // method.
-                _logger?.Log("Error AskUserForUpdate. " + ex.Message);
+                _logger?.Log("Error PerformPelmerexUpdate. " + ex.Message);
             }
             catch
             {

@@ -1,4 +1,3 @@
-#if WINDOWS
 using Microsoft.Maui.Controls.Internals;
 using EvleLia.Models;
 
@@ -66,4 +65,3 @@ public partial class MainPage : ContentPage
         }
     }
 }
-#endif

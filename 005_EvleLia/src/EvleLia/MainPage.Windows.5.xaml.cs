@@ -7,7 +7,7 @@ using EvleLia.Models;
 
 public partial class MainPage : ContentPage
 {
-    object LoadDataTemplate()
+    object LoadUploadDownloadRowTemplate()
     {
         var summaryImageBtn = new ZPProjectImageButton();
         var projectName = new Label();

@@ -13,9 +13,7 @@ using GalmeFen.Product;
 using GalmeFen.Projects;
 using GalmeFen.User;
 using ZenvoLix.Transfer.Models;
-using LorraLix.Constants;
 using LorraLix.Exceptions;
-using LorraLix.FileIO;
 using LorraLix.Logging;
 using GalroRel;
 using GalroRel.Models;
@@ -133,7 +131,7 @@ namespace EvleLia
         private string _shareProjectFolder = string.Empty;
         public ObservableCollectionExtended<ShareFolderUser> ShareUsers { get; set; } = [];
         // Upload Download.
-        private readonly TransferStatusModel DefaultProgressDisplay = new("", "No Upload Or Download Running", TransferTypes.None, 0, 0, 0, "No Activity", 0, 0, "No Activity", false);
+        private readonly TransferStatusModel DefaultProgressDisplay = new("", "No Upload Or Download Running", TransferTypes.Upload, 0, 0, 0, "No Activity", 0, 0, "No Activity", false);
         public ObservableCollectionExtended<UploadDownloadModel> UploadDownloadAvailable { get; set; } = [];
         public ObservableCollection<TransferItemModel> UploadItems { get; set; } = [];
         public ObservableCollection<TransferItemModel> DownloadItems { get; set; } = [];
@@ -143,6 +141,33 @@ namespace EvleLia
         readonly ConcurrentQueue<ProjectUserEventArgs> _projectUserEventQueue = new();
         readonly ConcurrentQueue<FullCheckEventArgs> _fullCheckEventQueue = new();
         readonly ConcurrentQueue<RealtimeDataEventArgs> _realtimeEventQueue = new();
+        // Each pause between passes of a thread is ProcessingSleepSteps steps of ProcessingSleepSteps ms.
+        private const int ProcessingSleepSteps = 10;
+        private Thread _transferProgressThread;
+        private Thread _transferEventProcessThread;
+        private Thread _uploadDownloadEventProcessThread;
+        private Thread _projectUserEventProcessThread;
+        private Thread _fullCheckEventProcessThread;
+        private Thread _realtimeEventProcessThread;
+        // Services, settings and user.
+        private IServiceProvider ServiceProvider => EvleLia.ServiceProvider.Current;
+        private IUILanguage _uiLanguage;
+        private IWorkController _workController;
+        private LorraLix.Models.Settings _settings;
+        private UserModel _userDetails;
+        // Menu Items.
+        private Button _selectedMenuObject;
+        private Button _pressedMenuObject;
+        // Summaries.
+        private ProjectModel _manageProjectSummaryProject;
+        private ProjectModel _upDownSummaryProject;
+        // Running transfer.
+        private UploadDownloadModel _runningTransfer;
+        private bool _settingUpTransfer;
+        // Share types: the names of the radio buttons in each row of UserRowTemplate.
+        private const string ShareTypeOneWay = "ShareTypeOneWay";
+        private const string ShareTypeTwoWay = "ShareTypeTwoWay";
+        private const string ShareTypeBlocked = "ShareTypeBlocked";
         /// <summary>
         /// Main Page.
         /// </summary>
@@ -442,7 +467,7 @@ namespace EvleLia
 
                 // The error text is built from the exception by the language service, using
                 // "AboutUs_Update" as the key prefix.
-                await DisplayAlert(_uiLanguage.GetDisplayText("AboutUs_Update_Title"), _uiLanguage.GetDisplayText(ex, ExceptionType.AttemptedOperation, "AboutUs_Update"), "OK");
+                await DisplayAlert(_uiLanguage.GetDisplayText("AboutUs_Update_Title"), _uiLanguage.GetDisplayText(ex, ExceptionType.Api, "AboutUs_Update"), "OK");
             }
 
             checkButton.IsEnabled = true;
@@ -564,7 +589,7 @@ namespace EvleLia
                 }
                 else
                 {
-                    await DisplayAlert(_uiLanguage.GetDisplayText("Attach_Attach_Title"), _uiLanguage.GetDisplayText(ex, ExceptionType.AttemptedOperation, "Main_Register"), "OK");
+                    await DisplayAlert(_uiLanguage.GetDisplayText("Attach_Attach_Title"), _uiLanguage.GetDisplayText(ex, ExceptionType.Api, "Main_Register"), "OK");
                 }
             }
 
@@ -689,7 +714,7 @@ namespace EvleLia
                 }
                 catch (Exception) { }
 
-                await DisplayAlert(_uiLanguage.GetDisplayText("Main_Button_Login"), _uiLanguage.GetDisplayText(ex, ExceptionType.AttemptedOperation, "Login_Login"), "OK");
+                await DisplayAlert(_uiLanguage.GetDisplayText("Main_Button_Login"), _uiLanguage.GetDisplayText(ex, ExceptionType.Api, "Login_Login"), "OK");
             }
 
 

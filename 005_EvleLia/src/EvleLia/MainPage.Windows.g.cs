@@ -3,7 +3,7 @@ using System;
 namespace EvleLia
 {
 public partial class MainPage : global::Microsoft.Maui.Controls.ContentPage {	
-	object LoadDataTemplate()
+	object LoadManageProjectRowTemplate()
 	{
 		global::Microsoft.Maui.Controls.Style StyleResource(string key) =>
 			(global::Microsoft.Maui.Controls.Style)(Resources.TryGetValue(key, out var value) ? value : global::Microsoft.Maui.Controls.Application.Current.Resources[key]);
@@ -28,7 +28,7 @@ public partial class MainPage : global::Microsoft.Maui.Controls.ContentPage {
 		__rootgrid.ZIndex = (int)(0);
 		__lbl1ProjectName.SetBinding(global::Microsoft.Maui.Controls.Label.TextProperty, new global::Microsoft.Maui.Controls.Internals.TypedBinding<global::GalmeFen.Models.ProjectModel, string>(
 			w =>  ValueTuple.Create(w.DisplayName, true),
-			(w, v) => w.DisplayName = v,
+			null,
 			new [] {
 					new global::System.Tuple<global::System.Func<global::GalmeFen.Models.ProjectModel, object>, string>(static w => w, "DisplayName") })
 		);
@@ -41,7 +41,7 @@ public partial class MainPage : global::Microsoft.Maui.Controls.ContentPage {
 		__btn1Manage_ProjectName.WidthRequest = (double)78;
 		__btn1Manage_ProjectName.SetBinding(global::EvleLia.Controls.ZPProjectButton.ProjectUserTokenProperty, new global::Microsoft.Maui.Controls.Internals.TypedBinding<global::GalmeFen.Models.ProjectModel, string>(
 			w =>  ValueTuple.Create(w.ProjectUserToken, true),
-			(w, v) => w.ProjectUserToken = v,
+			null,
 			new [] {
 					new global::System.Tuple<global::System.Func<global::GalmeFen.Models.ProjectModel, object>, string>(static w => w, "ProjectUserToken") })
 		);
@@ -56,7 +56,7 @@ public partial class MainPage : global::Microsoft.Maui.Controls.ContentPage {
 		global::Microsoft.Maui.Controls.Grid.SetColumn(__btn2ViewLoad_ProjectName, 3);
 		__btn2ViewLoad_ProjectName.SetBinding(global::EvleLia.Controls.ZPFolderButton.ProjectFolderProperty, new global::Microsoft.Maui.Controls.Internals.TypedBinding<global::GalmeFen.Models.ProjectModel, string>(
 			w =>  ValueTuple.Create(w.ProjectFolder, true),
-			(w, v) => w.ProjectFolder = v,
+			null,
 			new [] {
 					new global::System.Tuple<global::System.Func<global::GalmeFen.Models.ProjectModel, object>, string>(static w => w, "ProjectFolder") })
 		);

@@ -2,9 +2,6 @@ using System;
 using System.Linq;
 using EvleLia.Controls;
 using EvleLia.Models;
-using EvleLia.Services;
-using EvleLia.Views;
-using EvleLia.Views.Partial;
 using LorraLix.Logging;
 
 namespace EvleLia
@@ -512,6 +509,27 @@ namespace EvleLia
             catch (Exception ex)
             {
                 try { _logger?.Log($"Error OnViewButtonPressed. {ex.Message}"); } catch { }
+            }
+        }
+        /// <summary>
+        /// The arrow buttons of the project rows follow the same pattern with the arrow style keys.
+        /// </summary>
+        private void OnArrowButtonEntered(object sender, PointerEventArgs e) => SetArrowButtonStyle(sender, "ZPArrowButtonHover", nameof(OnArrowButtonEntered));
+        private void OnArrowButtonExited(object sender, PointerEventArgs e) => SetArrowButtonStyle(sender, "ZPArrowButtonUnselected", nameof(OnArrowButtonExited));
+        private void OnArrowButtonPressed(object sender, EventArgs e) => SetArrowButtonStyle(sender, "ZPArrowButtonPressed", nameof(OnArrowButtonPressed));
+        private void SetArrowButtonStyle(object sender, string styleKey, string handlerName)
+        {
+            try
+            {
+                if (sender is not Button arrowButton || !arrowButton.IsEnabled)
+                    return;
+
+                if (Resources.TryGetValue(styleKey, out var style) && style is Style styleObject)
+                    arrowButton.Style = styleObject;
+            }
+            catch (Exception ex)
+            {
+                try { _logger?.Log($"Error {handlerName}. {ex.Message}"); } catch { }
             }
         }
 

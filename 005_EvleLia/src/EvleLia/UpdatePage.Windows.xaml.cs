@@ -1,5 +1,4 @@
 using Microsoft.Maui.ApplicationModel;
-using EvleLia.Pages.Base;
 using GalmeFen.Language;
 using LorraLix.Data;
 using LorraLix.Models;
@@ -64,7 +63,7 @@ public partial class UpdatePage : ContentPage
                     }
                     break;
                 }
-                case UpdateResult.Failure:
+                case UpdateResult.Fail:
                 {
                     await MainThread.InvokeOnMainThreadAsync(() =>
                     {
