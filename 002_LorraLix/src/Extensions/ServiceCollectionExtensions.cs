@@ -23,9 +23,12 @@ namespace LorraLix.Extensions
         {
             services.AddSingleton<Data.IDeviceTokenRetriever, Data.DeviceTokenRetriever>();
             services.AddSingleton<Data.IDeviceTokenStore, Data.DeviceTokenStore>();
-            // Windows implementations that depend on System.Management, so AddDeviceData only
-            // works on Windows.
-            services.AddSingleton<Data.IDeviceTokenGenerator, DeviceTokenGenerator>();
+            // The Windows token generator asks WMI (System.Management), so other systems get their own
+            // generator; the Windows GetDeviceDetails falls back to "UNKNOWN" where WMI is missing.
+            if (OperatingSystem.IsWindows())
+                services.AddSingleton<Data.IDeviceTokenGenerator, DeviceTokenGenerator>();
+            else
+                services.AddSingleton<Data.IDeviceTokenGenerator, Platforms.MacCatalyst.DeviceTokenGenerator>();
             services.AddSingleton<Data.IGetDeviceDetails, GetDeviceDetails>();
             return services;
         }

@@ -20,9 +20,9 @@ namespace GalmeFen.Storage
 
         public void SetExclude(string projectUserToken, string exclude, string targetPlatform)
         {
-            // The file lives at
-            // ApplicationData/Pelmerex{targetPlatform}/Resources/Exclude_{exclude}.txt.
-            var basePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Pelmerex" + targetPlatform, "Resources");
+            // The file lives at LocalApplicationData/FenroNia/Resources/Exclude_{exclude}.txt, where
+            // the app's start copies it.
+            var basePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "FenroNia", "Resources");
             var excludePath = Path.Combine(basePath, "Exclude_" + exclude + ".txt");
 
             try
@@ -55,7 +55,7 @@ namespace GalmeFen.Storage
 
         public async Task SetExcludeAsync(string projectUserToken, string exclude, string targetPlatform)
         {
-            var basePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Pelmerex" + targetPlatform, "Resources");
+            var basePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "FenroNia", "Resources");
             var excludePath = Path.Combine(basePath, "Exclude_" + exclude + ".txt");
 
             try

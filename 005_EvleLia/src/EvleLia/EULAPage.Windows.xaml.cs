@@ -22,7 +22,7 @@ public partial class EULAPage : ContentPage
         // eula.html.
         var path = Path.Combine(
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                "Pelmerex" + settings.BuildType, "Resources"),"eula.html");
+                "FenroNia", "Resources"),"eula.html");
 
         try
         {

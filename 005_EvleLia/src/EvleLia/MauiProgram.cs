@@ -91,7 +91,7 @@ public static class MauiProgram
         var appName = "";
         builder.Services.AddTransient<IFolderPicker, FolderPicker>();
 #if DEBUG
-        appName = "FenroNiaDev";
+        appName = "FenroNia";
         builder.Logging.AddDebug();
 #else
 		appName = "FenroNia";
