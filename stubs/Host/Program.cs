@@ -1,0 +1,111 @@
+// Stand-in for the platform's start of the app. On Windows a WinUI application (MAUI's
+// MauiWinUIApplication) starts it, with a single-instance check before it; neither is here. This
+// host does their part and no more. A second start hands its arguments to the running one over the
+// named pipe that MauiProgram listens on, and ends. The first builds the app through
+// MauiProgram.CreateMauiApp(), makes it the current platform application, creates its window and
+// the page its Shell routes to, raises the launch hook with the command line, and runs until
+// Ctrl+C or SIGTERM; then it closes the window, whose page unloads as on the platform.
+using System.IO.Pipes;
+using System.Runtime.InteropServices;
+using GalroRel;
+using GalroRel.Models;
+using Microsoft.Maui.Handlers;
+using Microsoft.Maui.LifecycleEvents;
+
+namespace EvleLia.Host;
+
+/// <summary>
+/// The current platform application, through which EvleLia.ServiceProvider finds the app's services.
+/// </summary>
+public class Program(IServiceProvider services) : IPlatformApplication
+{
+    // The pipe MauiProgram's server listens on (BuildData.PipeName).
+    private const string PipeName = "D2915945-7A43-45E1-A1EC-3659A1229A36";
+
+    public IServiceProvider Services => services;
+    public IApplication Application => services.GetRequiredService<IApplication>();
+
+    public static int Main(string[] args)
+    {
+        if (HandToRunningInstance(args))
+        {
+            Console.WriteLine("Handed to the running instance: " + string.Join(" ", args));
+            return 0;
+        }
+
+        MauiApp mauiApp = MauiProgram.CreateMauiApp();
+        IPlatformApplication.Current = new Program(mauiApp.Services);
+
+        // The window gets the app's context through its handler, as the platform window does; the
+        // Shell creates its pages from it.
+        MauiContext windowContext = new MauiContext(mauiApp.Services);
+        Window window = (Window)IPlatformApplication.Current.Application.CreateWindow(new ActivationState(windowContext));
+        WindowHandler windowHandler = new HostWindowHandler();
+        windowHandler.SetMauiContext(windowContext);
+        window.Handler = windowHandler;
+        Shell shell = (Shell)window.Page;
+        Page page = ((IShellContentController)shell.CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent();
+        Console.WriteLine($"Page opened: {page.GetType().Name} ({shell.CurrentState.Location})");
+        ((IWindow)window).Created();
+        ((IWindow)window).Activated();
+
+        // What the page's engine reports on file changes.
+        mauiApp.Services.GetRequiredService<IWorkController>().FileWatchEvent += (sender, e) => Console.WriteLine(e switch
+        {
+            UploadDownloadEventArgs upDown => $"File watch: project {upDown.ProjectUserToken}: {upDown.UploadAmount} to upload, {upDown.DownloadAmount} to download",
+            FullCheckEventArgs fullCheck => $"File watch: project {fullCheck.ProjectUserToken}: full check {(fullCheck.FullCheckRunning ? "running" : "done")}",
+            _ => $"File watch: {e}"
+        });
+
+        // The launch, after the window, as on the platform: MauiProgram reads the command line itself.
+        mauiApp.Services.GetRequiredService<ILifecycleEventService>().InvokeEvents<WindowsLifecycle.OnLaunched>(
+            nameof(WindowsLifecycle.OnLaunched), launched => launched(null, new Microsoft.UI.Xaml.LaunchActivatedEventArgs(string.Join(" ", args))));
+
+        using ManualResetEventSlim stop = new ManualResetEventSlim();
+        Action<PosixSignalContext> stopOnSignal = context =>
+        {
+            context.Cancel = true;
+            stop.Set();
+        };
+        using PosixSignalRegistration interrupt = PosixSignalRegistration.Create(PosixSignal.SIGINT, stopOnSignal);
+        using PosixSignalRegistration terminate = PosixSignalRegistration.Create(PosixSignal.SIGTERM, stopOnSignal);
+        stop.Wait();
+
+        // Closing the window: its page leaves it, and MAUI raises the page's Unloaded.
+        Console.WriteLine("Closing the window");
+        ((IWindow)window).Deactivated();
+        ((IWindow)window).Destroying();
+        window.Page = null;
+        return 0;
+    }
+
+    /// <summary>
+    /// The platform's single-instance part: when a running instance listens on the pipe, the
+    /// arguments go to it as MauiProgram's server reads them (a UInt16 count, then each string).
+    /// </summary>
+    public static bool HandToRunningInstance(string[] args)
+    {
+        using NamedPipeClientStream client = new NamedPipeClientStream(".", PipeName, PipeDirection.Out);
+        try
+        {
+            client.Connect(500);
+        }
+        catch (TimeoutException)
+        {
+            return false;
+        }
+        using BinaryWriter writer = new BinaryWriter(client);
+        writer.Write((ushort)args.Length);
+        foreach (string argument in args)
+        {
+            writer.Write(argument);
+        }
+        return true;
+    }
+
+    // The platform window: no view here.
+    private class HostWindowHandler : WindowHandler
+    {
+        protected override object CreatePlatformElement() => new object();
+    }
+}
