@@ -1,17 +1,13 @@
 using System.Data;
-using GalmeFen.Extensions;
 using GalmeFen.Helper;
 using GalmeFen.Language;
 using GalmeFen.Models;
 using GalmeFen.Product;
 using GalmeFen.Projects;
 using GalmeFen.Storage;
-using GalroRel.Extensions;
 using LorraLix.Data;
 using LorraLix.DataAccess;
-using LorraLix.Extensions;
 using Microsoft.Extensions.DependencyInjection;
-using SolraVik.Extensions;
 
 namespace Pelmerex.Tests;
 
@@ -19,50 +15,8 @@ namespace Pelmerex.Tests;
 /// The package database and files as the app's start leaves them (fresh copies under the program's
 /// folder in a temporary home), through the services as MauiProgram registers them.
 /// </summary>
-public class DatabaseTests : IDisposable
+public class DatabaseTests : AppHome
 {
-    static readonly string[] HomeVariables = ["HOME", "XDG_DATA_HOME", "XDG_CONFIG_HOME"];
-    readonly Dictionary<string, string> _savedHome = HomeVariables.ToDictionary(name => name, Environment.GetEnvironmentVariable);
-    readonly string _home = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-    readonly string _databasePath;
-
-    public DatabaseTests()
-    {
-        // GetFolderPath answers "" for a folder that does not exist, so both are made first.
-        Environment.SetEnvironmentVariable("HOME", _home);
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(_home, ".local", "share")).FullName);
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(_home, ".config")).FullName);
-        string appFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "FenroNia");
-        _databasePath = Path.Combine(appFolder, "PelmerexDB", "PelmerexData.db");
-        Directory.CreateDirectory(Path.GetDirectoryName(_databasePath));
-        Directory.CreateDirectory(Path.Combine(appFolder, "Resources"));
-        File.Copy(Path.Combine(AppContext.BaseDirectory, "PelmerexData.db"), _databasePath);
-        foreach (string file in new[] { "eula.html", "Exclude_Unity.txt" })
-        {
-            File.Copy(Path.Combine(AppContext.BaseDirectory, file), Path.Combine(appFolder, "Resources", file));
-        }
-    }
-
-    public void Dispose()
-    {
-        foreach (var (name, value) in _savedHome)
-        {
-            Environment.SetEnvironmentVariable(name, value);
-        }
-        Directory.Delete(_home, true);
-    }
-
-    ServiceProvider Services()
-    {
-        var services = new ServiceCollection();
-        services.AddHttpClient();
-        services.AddPelmerexSettings();
-        services.AddGalmeFen(_databasePath);
-        services.AddGalroRel(_databasePath);
-        services.AddSolraVik();
-        return services.BuildServiceProvider();
-    }
-
     [Fact]
     public void SettingsLoadFromAFreshCopyWithADeviceTokenThatStays()
     {
