@@ -53,7 +53,7 @@ namespace GalroRel.FullChecking
                                             $projectID,
                                             $fileName,
                                             $fileSize,
-                                            $folderPath,
+                                            UPPER($folderPath),
                                             $folderName,
                                             $modifyDate
                                         )
@@ -100,7 +100,7 @@ namespace GalroRel.FullChecking
                             new DataParameter() { Key = "$projectID", Value = projectData.ProjectID },
                             new DataParameter() { Key = "$fileName", Value = fileInfo.Name },
                             new DataParameter() { Key = "$fileSize", Value = fileInfo.Length.ToString() },
-                            new DataParameter() { Key = "$folderPath", Value = folderPath.ToUpper() },
+                            new DataParameter() { Key = "$folderPath", Value = folderPath },
                             new DataParameter() { Key = "$folderName", Value = folderName },
                             new DataParameter() { Key = "$modifyDate", Value = fileInfo.LastWriteTimeUtc.ToString("yyyy-MM-dd HH:mm:ss.fff") },
                         ];

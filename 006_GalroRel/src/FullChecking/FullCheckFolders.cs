@@ -34,7 +34,7 @@ namespace GalroRel.FullChecking
                     VALUES
                         (
                             $projectID,
-                            $folderPath,
+                            UPPER($folderPath),
                             $folderName
                         )
                     ;";
@@ -77,7 +77,7 @@ namespace GalroRel.FullChecking
                     parameter = new List<DataParameter>
                     {
                         new DataParameter { Key = "$projectID", Value = projectData.ProjectID },
-                        new DataParameter { Key = "$folderPath", Value = basePath.ToUpper() },
+                        new DataParameter { Key = "$folderPath", Value = basePath },
                         new DataParameter { Key = "$folderName", Value = directoryName },
                     };
                     requests.Add(new DataRequest(query, parameter));
