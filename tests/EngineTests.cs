@@ -26,9 +26,7 @@ public class EngineTests : AppHome
     [Fact]
     public void FilesMadeChangedRenamedAndDeletedAreRecordedAndRaiseTheUploadAmount()
     {
-        // Not owned, so only the watcher's connect marks the full check: once it is done, the
-        // watcher is on.
-        var services = Register(owner: false);
+        var services = Register();
         var controller = Start(services);
         try
         {
@@ -67,27 +65,64 @@ public class EngineTests : AppHome
 
         // The next start's full check finds what the watcher recorded unchanged, a folder under a
         // non-ASCII name included.
-        string recorded = Rows(services, "SELECT * FROM zp_Projects_Folders") + Rows(services, "SELECT * FROM zp_Projects_Files");
+        string Recorded() => Rows(services, "SELECT * FROM zp_Projects_Folders") + Rows(services, "SELECT * FROM zp_Projects_Files");
+        string recorded = Recorded();
         services = Services();
-        controller = Start(services);
+        RunToFullCheckEnd(services);
+        Assert.Equal(recorded, Recorded());
+    }
+
+    [Fact]
+    public void TheFullCheckAtStartRecordsWhatChangedWhileTheProgramWasClosed()
+    {
+        var services = Register();
+        Write(Path.Combine("Assets", "a.txt"), "a");
+        Write(Path.Combine("Assets", "Été", "Sub", "b.txt"), "b");
+        Write(Path.Combine("Assets", ".DS_Store"), "x");
+        Write(Path.Combine("Library", "Cache", "x.bin"), "x");
+        Write("gone.txt", "g");
+        RunToFullCheckEnd(services);
+        Assert.Equal(["ASSETS/ÉTé/Sub Active", "ASSETS/Été Active", "Assets Active"], Folders(services));
+        Assert.Equal(["ASSETS/ÉTé/Sub/b.txt 1 Active", "Assets/a.txt 1 Active", "gone.txt 1 Active"], Files(services));
+
+        File.AppendAllText(Path.Combine(_folder, "Assets", "a.txt"), "bc");
+        File.Delete(Path.Combine(_folder, "gone.txt"));
+        Directory.Delete(Path.Combine(_folder, "Assets", "Été"), true);
+        Write(Path.Combine("New", "Inner", "n.txt"), "n");
+        services = Services();
+        RunToFullCheckEnd(services);
+        Assert.Equal(["ASSETS/ÉTé/Sub Deleted", "ASSETS/Été Deleted", "Assets Active", "NEW/Inner Active", "New Active"], Folders(services));
+        Assert.Equal(["ASSETS/ÉTé/Sub/b.txt 1 Deleted", "Assets/a.txt 3 Active", "NEW/Inner/n.txt 1 Active", "gone.txt 1 Deleted"],
+            Files(services));
+        Assert.Equal(["0"], Table(services, "SELECT FullCheck FROM zp_Projects WHERE ProjectUserToken = $token"));
+    }
+
+    /// <summary>Starts the engine, waits for the full check's start and end events, and stops it.</summary>
+    void RunToFullCheckEnd(ServiceProvider services)
+    {
+        var controller = Start(services);
         try
         {
+            Next<FullCheckEventArgs>(e => e.FullCheckRunning);
             Next<FullCheckEventArgs>(e => !e.FullCheckRunning);
         }
         finally
         {
             controller.Dispose();
         }
-        Assert.Equal(recorded, Rows(services, "SELECT * FROM zp_Projects_Folders") + Rows(services, "SELECT * FROM zp_Projects_Files"));
     }
 
-    ServiceProvider Register(bool owner)
+    /// <summary>
+    /// Not owned, so only the watcher's connect marks the full check: one check a start, once the
+    /// watcher is on.
+    /// </summary>
+    ServiceProvider Register()
     {
         var services = Services();
         _folder = Path.Combine(_home, "Documents", "Proj");
         _token = Guid.NewGuid().ToString().ToUpper();
         services.GetRequiredService<IProjectRegisterLocal>().Register(new ProjectCreateModel(_token, Guid.NewGuid().ToString(),
-            Guid.NewGuid().ToString(), "Proj", ProjectTypes.Unity, owner, _folder, 0, 0, false, [], "", false));
+            Guid.NewGuid().ToString(), "Proj", ProjectTypes.Unity, false, _folder, 0, 0, false, [], "", false));
         services.GetRequiredService<IStorageExclusionsLocal>().SetExclude(_token, "Unity", "");
         return services;
     }
