@@ -1,4 +1,3 @@
-using System.Reflection;
 using EvleLia;
 using EvleLia.PlatformsInterfaces;
 using GalmeFen.Authentication;
@@ -17,50 +16,32 @@ namespace Pelmerex.Tests;
 /// <summary>
 /// The user interface's start: the app as MauiProgram builds it, with the services its pages resolve.
 /// </summary>
-public class UiTests
+[Collection("App")]
+public class UiTests(AppFixture fixture)
 {
     [Fact]
     public void AppIsCreatedWithEveryServiceItsPagesResolve()
     {
-        string[] homeVariables = ["HOME", "XDG_DATA_HOME", "XDG_CONFIG_HOME"];
-        var savedHome = homeVariables.ToDictionary(name => name, Environment.GetEnvironmentVariable);
-        string home = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-        Environment.SetEnvironmentVariable("HOME", home);
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(home, ".local", "share")).FullName);
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(home, ".config")).FullName);
-        try
-        {
-            // What App's constructor does after loading its resources: copy the package files to local data.
-            typeof(App).GetNestedType("LocalSettings", BindingFlags.NonPublic).GetMethod("SetLocalData").Invoke(null, null);
-            var app = MauiProgram.CreateMauiApp();
+        var app = fixture.MauiApp;
 
-            Type[] pageServices =
-            [
-                typeof(ISettingsLoader), typeof(IUILanguage), typeof(IWorkController), typeof(IUpdateProcessor),
-                typeof(IFolderPicker), typeof(INotificationService), typeof(App).Assembly.GetType("EvleLia.PlatformsInterfaces.IFolderOpener"),
-                typeof(LorraLix.Logging.ILogger), typeof(IEULA), typeof(IUpdateChecker), typeof(ILoginUser), typeof(IRetrieveUser),
-                typeof(IAuthenticateAutoLogin), typeof(IAuthenticatePath), typeof(IAuthenticateUnity),
-                typeof(IProjectListRetrieveLocal), typeof(IProjectCheckFolderInUseLocal), typeof(IProjectCheckLastTransferCriticalLocal),
-                typeof(IProjectCreate), typeof(IProjectDownloadItemsRetrieveExternal), typeof(IProjectDownloadItemsRetrieveLocal),
-                typeof(IProjectDownloadItemsRetrieveReset), typeof(IProjectGetSizeLocal), typeof(IProjectRemoveProcessor),
-                typeof(IProjectStorageChangeLocal), typeof(IProjectStorageCheck), typeof(IProjectUpdateEmailStatusLocal),
-                typeof(IProjectUpdateUserListLocal), typeof(IProjectUploadItemsRetrieve), typeof(IProjectUserListRetrieveLocal),
-                typeof(IProjectUserUsageRetrieveLocal), typeof(ITransferStatusLocal), typeof(IScheduleTransferLocal), typeof(IValidateTransferRequest),
-            ];
-            foreach (Type service in pageServices)
-            {
-                Assert.NotNull(app.Services.GetRequiredService(service));
-            }
-            // The settings the start reads come from the copied package database.
-            Assert.Equal("E517ABE6-51E2-4E63-ACE1-65DCBAA59024", app.Services.GetRequiredService<ISettingsLoader>().LoadSettings().VersionToken);
-        }
-        finally
+        Type[] pageServices =
+        [
+            typeof(ISettingsLoader), typeof(IUILanguage), typeof(IWorkController), typeof(IUpdateProcessor),
+            typeof(IFolderPicker), typeof(INotificationService), typeof(App).Assembly.GetType("EvleLia.PlatformsInterfaces.IFolderOpener"),
+            typeof(LorraLix.Logging.ILogger), typeof(IEULA), typeof(IUpdateChecker), typeof(ILoginUser), typeof(IRetrieveUser),
+            typeof(IAuthenticateAutoLogin), typeof(IAuthenticatePath), typeof(IAuthenticateUnity),
+            typeof(IProjectListRetrieveLocal), typeof(IProjectCheckFolderInUseLocal), typeof(IProjectCheckLastTransferCriticalLocal),
+            typeof(IProjectCreate), typeof(IProjectDownloadItemsRetrieveExternal), typeof(IProjectDownloadItemsRetrieveLocal),
+            typeof(IProjectDownloadItemsRetrieveReset), typeof(IProjectGetSizeLocal), typeof(IProjectRemoveProcessor),
+            typeof(IProjectStorageChangeLocal), typeof(IProjectStorageCheck), typeof(IProjectUpdateEmailStatusLocal),
+            typeof(IProjectUpdateUserListLocal), typeof(IProjectUploadItemsRetrieve), typeof(IProjectUserListRetrieveLocal),
+            typeof(IProjectUserUsageRetrieveLocal), typeof(ITransferStatusLocal), typeof(IScheduleTransferLocal), typeof(IValidateTransferRequest),
+        ];
+        foreach (Type service in pageServices)
         {
-            foreach (var (name, value) in savedHome)
-            {
-                Environment.SetEnvironmentVariable(name, value);
-            }
-            Directory.Delete(home, true);
+            Assert.NotNull(app.Services.GetRequiredService(service));
         }
+        // The settings the start reads come from the package database that App's constructor copied.
+        Assert.Equal("E517ABE6-51E2-4E63-ACE1-65DCBAA59024", app.Services.GetRequiredService<ISettingsLoader>().LoadSettings().VersionToken);
     }
 }
