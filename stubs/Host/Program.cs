@@ -5,10 +5,12 @@
 // MauiProgram.CreateMauiApp(), makes it the current platform application, creates its window and
 // the page its Shell routes to, raises the launch hook with the command line, and runs until
 // Ctrl+C or SIGTERM; then it closes the window, whose page unloads as on the platform.
+using System.Collections.Concurrent;
 using System.IO.Pipes;
 using System.Runtime.InteropServices;
 using GalroRel;
 using GalroRel.Models;
+using Microsoft.Maui.Dispatching;
 using Microsoft.Maui.Handlers;
 using Microsoft.Maui.LifecycleEvents;
 
@@ -33,43 +35,37 @@ public class Program(IServiceProvider services) : IPlatformApplication
             return 0;
         }
 
+        // This thread is the app's main thread: what MAUI dispatches to it runs here, in order.
+        HostDispatcher dispatcher = new HostDispatcher();
+        DispatcherProvider.SetCurrent(dispatcher);
         MauiApp mauiApp = MauiProgram.CreateMauiApp();
-        IPlatformApplication.Current = new Program(mauiApp.Services);
-
-        // The window gets the app's context through its handler, as the platform window does; the
-        // Shell creates its pages from it.
-        MauiContext windowContext = new MauiContext(mauiApp.Services);
-        Window window = (Window)IPlatformApplication.Current.Application.CreateWindow(new ActivationState(windowContext));
-        WindowHandler windowHandler = new HostWindowHandler();
-        windowHandler.SetMauiContext(windowContext);
-        window.Handler = windowHandler;
-        Shell shell = (Shell)window.Page;
-        Page page = ((IShellContentController)shell.CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent();
-        Console.WriteLine($"Page opened: {page.GetType().Name} ({shell.CurrentState.Location})");
-        ((IWindow)window).Created();
-        ((IWindow)window).Activated();
-
-        // What the page's engine reports on file changes.
+        // What the page's engine reports on file changes, from its start.
         mauiApp.Services.GetRequiredService<IWorkController>().FileWatchEvent += (sender, e) => Console.WriteLine(e switch
         {
             UploadDownloadEventArgs upDown => $"File watch: project {upDown.ProjectUserToken}: {upDown.UploadAmount} to upload, {upDown.DownloadAmount} to download",
             FullCheckEventArgs fullCheck => $"File watch: project {fullCheck.ProjectUserToken}: full check {(fullCheck.FullCheckRunning ? "running" : "done")}",
             _ => $"File watch: {e}"
         });
+        Window window = OpenWindow(mauiApp);
+        Shell shell = (Shell)window.Page;
+        Page page = ((IShellContentController)shell.CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent();
+        Console.WriteLine($"Page opened: {page.GetType().Name} ({shell.CurrentState.Location})");
+        ((IWindow)window).Created();
+        ((IWindow)window).Activated();
 
         // The launch, after the window, as on the platform: MauiProgram reads the command line itself.
         mauiApp.Services.GetRequiredService<ILifecycleEventService>().InvokeEvents<WindowsLifecycle.OnLaunched>(
             nameof(WindowsLifecycle.OnLaunched), launched => launched(null, new Microsoft.UI.Xaml.LaunchActivatedEventArgs(string.Join(" ", args))));
 
-        using ManualResetEventSlim stop = new ManualResetEventSlim();
+        using CancellationTokenSource stop = new CancellationTokenSource();
         Action<PosixSignalContext> stopOnSignal = context =>
         {
             context.Cancel = true;
-            stop.Set();
+            stop.Cancel();
         };
         using PosixSignalRegistration interrupt = PosixSignalRegistration.Create(PosixSignal.SIGINT, stopOnSignal);
         using PosixSignalRegistration terminate = PosixSignalRegistration.Create(PosixSignal.SIGTERM, stopOnSignal);
-        stop.Wait();
+        dispatcher.Run(stop.Token);
 
         // Closing the window: its page leaves it, and MAUI raises the page's Unloaded.
         Console.WriteLine("Closing the window");
@@ -77,6 +73,25 @@ public class Program(IServiceProvider services) : IPlatformApplication
         ((IWindow)window).Destroying();
         window.Page = null;
         return 0;
+    }
+
+    /// <summary>
+    /// The platform's launch of the app: it becomes the current platform application, and it and the
+    /// window that App.CreateWindow makes get their context through their handlers: the Shell creates
+    /// its pages with the window's services, and animations find their manager in the app's.
+    /// </summary>
+    public static Window OpenWindow(MauiApp mauiApp)
+    {
+        IPlatformApplication.Current = new Program(mauiApp.Services);
+        MauiContext context = new MauiContext(mauiApp.Services);
+        ApplicationHandler applicationHandler = new HostApplicationHandler();
+        applicationHandler.SetMauiContext(context);
+        ((Application)IPlatformApplication.Current.Application).Handler = applicationHandler;
+        Window window = (Window)IPlatformApplication.Current.Application.CreateWindow(new ActivationState(context));
+        WindowHandler windowHandler = new HostWindowHandler();
+        windowHandler.SetMauiContext(context);
+        window.Handler = windowHandler;
+        return window;
     }
 
     /// <summary>
@@ -103,7 +118,53 @@ public class Program(IServiceProvider services) : IPlatformApplication
         return true;
     }
 
-    // The platform window: no view here.
+    /// <summary>
+    /// The main thread's dispatcher: Run carries out what is dispatched to it until stopped.
+    /// </summary>
+    private class HostDispatcher : IDispatcher, IDispatcherProvider
+    {
+        private readonly Thread _mainThread = Thread.CurrentThread;
+        private readonly BlockingCollection<Action> _actions = [];
+
+        public bool IsDispatchRequired => Thread.CurrentThread != _mainThread;
+
+        public IDispatcher GetForCurrentThread() => IsDispatchRequired ? null : this;
+
+        public bool Dispatch(Action action)
+        {
+            _actions.Add(action);
+            return true;
+        }
+
+        public bool DispatchDelayed(TimeSpan delay, Action action)
+        {
+            Task.Delay(delay).ContinueWith(_ => Dispatch(action));
+            return true;
+        }
+
+        public IDispatcherTimer CreateTimer() => throw new NotSupportedException();
+
+        public void Run(CancellationToken stop)
+        {
+            try
+            {
+                foreach (Action action in _actions.GetConsumingEnumerable(stop))
+                {
+                    action();
+                }
+            }
+            catch (OperationCanceledException)
+            {
+            }
+        }
+    }
+
+    // The platform application and window: no views here.
+    private class HostApplicationHandler : ApplicationHandler
+    {
+        protected override object CreatePlatformElement() => new object();
+    }
+
     private class HostWindowHandler : WindowHandler
     {
         protected override object CreatePlatformElement() => new object();
