@@ -42,7 +42,7 @@ public class Program(IServiceProvider services) : IPlatformApplication
         // What the page's engine reports on file changes, from its start.
         mauiApp.Services.GetRequiredService<IWorkController>().FileWatchEvent += (sender, e) => Console.WriteLine(e switch
         {
-            UploadDownloadEventArgs upDown => $"File watch: project {upDown.ProjectUserToken}: {upDown.UploadAmount} to upload, {upDown.DownloadAmount} to download",
+            UploadDownloadEventArgs upDown => $"File watch: project {upDown.ProjectUserToken}: upload {upDown.UploadAmount?.ToString() ?? "unchanged"}, download {upDown.DownloadAmount?.ToString() ?? "unchanged"}",
             FullCheckEventArgs fullCheck => $"File watch: project {fullCheck.ProjectUserToken}: full check {(fullCheck.FullCheckRunning ? "running" : "done")}",
             _ => $"File watch: {e}"
         });
