@@ -218,7 +218,7 @@ namespace GalmeFen.Authentication
                     return true;
 
                 string[] partialFolderAcceptions = [
-                    Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)
+                    Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify)
                 ];
 
                 // Reused as "still restricted"; it is cleared only when an exception prefix

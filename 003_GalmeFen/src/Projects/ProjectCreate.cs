@@ -153,8 +153,6 @@ namespace GalmeFen.Projects
                 // Go set the local storage location as excluded for this project
                 _storageExclusionsLocal.SetExclude(projectCreateModel.ProjectUserToken, storageType, settings.BuildType);
 
-                // The returned model always has type FileTransfer, whatever projectType was
-                // requested; see ProcessModelTranslation.
                 ProjectModel model = ProcessModelTranslation(projectCreateModel);
 
                 return model;
@@ -317,9 +315,7 @@ namespace GalmeFen.Projects
                     return new(string.Empty, string.Empty, ProjectTypes.FileTransfer, false, string.Empty, 0, 0, false, [], Guid.Empty.ToString(), false);
                 }
 
-                // ProjectType is always set to FileTransfer here, regardless of
-                // projectCreateModel.ProjectType.
-                ProjectModel model = new(projectCreateModel.ProjectUserToken, projectCreateModel.DisplayName, ProjectTypes.FileTransfer, projectCreateModel.Owner, projectCreateModel.ProjectFolder, projectCreateModel.UploadAmount, projectCreateModel.DownloadAmount, projectCreateModel.SendEmails, projectCreateModel.ProjectUsers, projectCreateModel.DownloadItemToken, projectCreateModel.LastTransferCriticalError);
+                ProjectModel model = new(projectCreateModel.ProjectUserToken, projectCreateModel.DisplayName, projectCreateModel.ProjectType, projectCreateModel.Owner, projectCreateModel.ProjectFolder, projectCreateModel.UploadAmount, projectCreateModel.DownloadAmount, projectCreateModel.SendEmails, projectCreateModel.ProjectUsers, projectCreateModel.DownloadItemToken, projectCreateModel.LastTransferCriticalError);
 
                 return model;
             }
