@@ -1,8 +1,4 @@
 using System.Text.Json;
-using EvleLia.Services;
-using GalmeFen.Processor;
-using GalmeFen.Utilities;
-using GalmeFen.WorkController.Events;
 using LorraLix.Data;
 using LorraLix.Models;
 
@@ -22,7 +18,7 @@ public partial class EULAPage : ContentPage
         // eula.html.
         var path = Path.Combine(
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                "Pelmerex" + settings.BuildType, "Resources"),"eula.html");
+                "FenroNia", "Resources"),"eula.html");
 
         try
         {
