@@ -43,13 +43,15 @@ public abstract class AppHome : IDisposable
         Directory.Delete(_home, true);
     }
 
-    protected ServiceProvider Services()
+    /// <summary>The services over the home's database, or over another device's copy of it.</summary>
+    protected ServiceProvider Services(string databasePath = null)
     {
+        databasePath ??= _databasePath;
         var services = new ServiceCollection();
         services.AddHttpClient();
         services.AddPelmerexSettings();
-        services.AddGalmeFen(_databasePath);
-        services.AddGalroRel(_databasePath);
+        services.AddGalmeFen(databasePath);
+        services.AddGalroRel(databasePath);
         services.AddSolraVik();
         return services.BuildServiceProvider();
     }
