@@ -74,7 +74,8 @@ public sealed class Server : IDisposable
         }
         catch (Exception ex)
         {
-            _log.WriteLine($"{context.Request.Url}: {(ex as TargetInvocationException)?.InnerException ?? ex}");
+            ex = (ex as TargetInvocationException)?.InnerException ?? ex;
+            _log.WriteLine($"{context.Request.Url}: {ex.GetType().Name}: {ex.Message}");
             context.Response.StatusCode = 500;
         }
         finally
