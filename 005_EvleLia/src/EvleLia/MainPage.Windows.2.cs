@@ -470,7 +470,7 @@ public partial class MainPage : ContentPage
                 UploadDownloadAvailable.Add(newModel);
             }
 
-            MainThread.InvokeOnMainThreadAsync(() => { SetUploadDownloadItemStyles(newModel); });
+            Dispatcher.DispatchAsync(() => { SetUploadDownloadItemStyles(newModel); });
 
             return newModel;
         }

@@ -175,6 +175,14 @@ namespace EvleLia
         {
             InitializeComponent();        
 
+            // The lists' rows are built in code.
+            UploadsAndDownloadsCollection.ItemTemplate = new DataTemplate(LoadUploadDownloadRowTemplate);
+            UploadItemsCollection.ItemTemplate = new DataTemplate(LoadUploadItemTemplate);
+            DownloadItemsCollection.ItemTemplate = CreateTransferItemTemplate();
+            AllProjectsGrid.ItemTemplate = new DataTemplate(LoadManageProjectRowTemplate);
+            ProjectUserUsageCollection.ItemTemplate = CreateUserUsageTemplate();
+            ProjectUsersCollection.ItemTemplate = CreateProjectUserSummaryTemplate();
+
             // Initial Services.
             _uiLanguage = ServiceProvider.GetService<IUILanguage>();
             _workController = ServiceProvider.GetService<IWorkController>();
