@@ -67,12 +67,19 @@ public class Program(IServiceProvider services) : IPlatformApplication
         using PosixSignalRegistration terminate = PosixSignalRegistration.Create(PosixSignal.SIGTERM, stopOnSignal);
         dispatcher.Run(stop.Token);
 
-        // Closing the window: its page leaves it, and MAUI raises the page's Unloaded.
         Console.WriteLine("Closing the window");
+        CloseWindow(window);
+        return 0;
+    }
+
+    /// <summary>
+    /// The platform's closing of the window: its pages leave it, and MAUI raises their Unloaded.
+    /// </summary>
+    public static void CloseWindow(Window window)
+    {
         ((IWindow)window).Deactivated();
         ((IWindow)window).Destroying();
         window.Page = null;
-        return 0;
     }
 
     /// <summary>
