@@ -67,12 +67,19 @@ internal class OutputBuilder : IOutputBuilder
 
                     string output_exstension = Path.GetExtension(outputData[i]);
 
+                    // The folder part of a project file's path comes upper-cased from the folder
+                    // rows, so where the file system minds case each name below the project folder
+                    // is looked up ignoring it.
+                    string filePath = !outputData[i].StartsWith(transferData.ProjectFolder) || File.Exists(outputData[i]) ? outputData[i]
+                        : outputData[i][transferData.ProjectFolder.Length..].Split(Path.DirectorySeparatorChar, StringSplitOptions.RemoveEmptyEntries).Aggregate(transferData.ProjectFolder,
+                            (folder, name) => (Directory.Exists(folder) ? Directory.EnumerateFileSystemEntries(folder).FirstOrDefault(entry => Path.GetFileName(entry).Equals(name, StringComparison.OrdinalIgnoreCase)) : null) ?? Path.Combine(folder, name));
+
                     // Project files get entry names relative to ProjectFolder. Paths that are
                     // neither project files nor list files, and files that no longer exist, are
                     // skipped.
-                    if (outputData[i].Contains(transferData.ProjectFolder) && File.Exists(outputData[i]))
+                    if (filePath.Contains(transferData.ProjectFolder) && File.Exists(filePath))
                     {
-                        string entryName = outputData[i].Replace(transferData.ProjectFolder, "");
+                        string entryName = filePath.Replace(transferData.ProjectFolder, "");
                         if (entryName.StartsWith(Path.DirectorySeparatorChar))
                         {
                             entryName = entryName[1..];
@@ -81,7 +88,7 @@ internal class OutputBuilder : IOutputBuilder
                         // Entry names always use '\' as the separator, whatever the local platform
                         // uses.
                         entryName = entryName.Replace(Path.DirectorySeparatorChar, '\\');
-                        archive.CreateEntryFromFile(outputData[i], entryName, CompressionLevel.Optimal);
+                        archive.CreateEntryFromFile(filePath, entryName, CompressionLevel.Optimal);
                     }
                     else if (output_exstension == ".zpuploadfolders" || output_exstension == ".zpdeletefolders" || output_exstension == ".zpdeletefiles")
                     {
