@@ -15,6 +15,7 @@ public class Store
     public List<Member> Members { get; set; } = [];
     public List<Invitation> Invitations { get; set; } = [];
     public List<StorageCheck> StorageChecks { get; set; } = [];
+    public List<Transfer> Transfers { get; set; } = [];
 
     public static Store Load(string folder)
     {
