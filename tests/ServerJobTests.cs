@@ -19,66 +19,10 @@ using SolraVik.Updater.Process;
 namespace Pelmerex.Tests;
 
 /// <summary>
-/// The program's jobs against the replacement server (stubs/PelmerexServer), started in the test on a
-/// free port with its own state: accounts, product updates and projects. Each device is its own copy
-/// of the package database pointed at the server, with the services as MauiProgram registers them.
+/// The program's jobs against the replacement server: accounts, product updates and projects.
 /// </summary>
-public class ServerJobTests : AppHome, IDisposable
+public class ServerJobTests : ServerHome
 {
-    const string CurrentVersion = "E517ABE6-51E2-4E63-ACE1-65DCBAA59024";
-    const string OldVersion = "3F0C9A61-7D2B-4E8A-9C41-0B6E2D5A7F13";
-
-    readonly StringWriter _output = new();
-    readonly ServerSettings _serverSettings;
-    readonly Server _server;
-    readonly List<ServiceProvider> _devices = [];
-
-    public ServerJobTests()
-    {
-        // A new machine may have no ~/.config (the application-data folder).
-        Directory.Delete(Path.Combine(_home, ".config"));
-        _serverSettings = new ServerSettings
-        {
-            Port = 0,
-            Data = Path.Combine(_home, "server"),
-            Updates = Path.Combine(_home, "updates"),
-            Versions = [new() { Token = OldVersion, Number = "0.9.0" }, new() { Token = CurrentVersion, Number = "1.0.0" }],
-            Users =
-            [
-                new() { Email = "ann@example.com", Password = "ann-secret", Name = "Ann", Subscription = "Active", Storage = 1 << 30 },
-                new() { Email = "bob@example.com", Password = "bob-secret", Name = "Bob", Subscription = "Inactive", Storage = 0 },
-            ],
-        };
-        _server = new Server(_serverSettings, TextWriter.Synchronized(_output));
-    }
-
-    void IDisposable.Dispose()
-    {
-        _devices.ForEach(device => device.Dispose());
-        _server.Dispose();
-        Dispose();
-    }
-
-    /// <summary>A new device: its copy of the package database, pointed at the server.</summary>
-    IServiceProvider Device(string name, string versionToken = CurrentVersion)
-    {
-        string database = Path.Combine(_home, "devices", name, "PelmerexData.db");
-        Directory.CreateDirectory(Path.GetDirectoryName(database));
-        File.Copy(Path.Combine(AppContext.BaseDirectory, "PelmerexData.db"), database);
-        var device = Services(database);
-        _devices.Add(device);
-        string server = $"http://127.0.0.1:{_server.Port}/";
-        device.GetRequiredService<IDataAccessor>().Execute(
-            [.. new[] { ("ENDPOINT", server + "PelmerexService/PelmerexService.asmx"), ("STATUSENDPOINT", server + "PelmerexStatus/PelmerexStatus.asmx"), ("VTOKEN", versionToken) }
-                .Select(setting => new DataRequest("UPDATE zp_Settings SET SettingValue = $value WHERE SettingName = $name",
-                    [new() { Key = "$name", Value = setting.Item1 }, new() { Key = "$value", Value = setting.Item2 }]))]);
-        return device;
-    }
-
-    /// <summary>The access token the server e-mailed (printed) to this address last.</summary>
-    string AccessToken(string email) =>
-        Regex.Matches(_output.ToString(), $@"E-mail to {Regex.Escape(email)}: .* access token (\S+)").Last().Groups[1].Value;
-
     [Fact]
     public async Task LogInAndOutAndSignOnToBilling()
     {
@@ -128,7 +72,7 @@ public class ServerJobTests : AppHome, IDisposable
     /// The Share button's handler on a Unity folder in ~/Documents: path and Unity checks, storage
     /// check, registration with a user to share with, transfer validation and the initial upload.
     /// </summary>
-    static async Task<ProjectModel> ShareAsync(IServiceProvider device, string email, string password)
+    internal static async Task<ProjectModel> ShareAsync(IServiceProvider device, string email, string password)
     {
         var settings = device.Settings();
         Assert.True(await device.Get<ILoginUser>().LogInAsync(email, password, settings));
