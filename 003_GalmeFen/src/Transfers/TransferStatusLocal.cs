@@ -264,7 +264,7 @@ namespace GalmeFen.Transfers
                                 (                    
                                     SELECT
                                         CASE
-                                            WHEN clientStatus.OrderBy > serverStatus.OrderBy THEN
+                                            WHEN clientStatus.OrderBy >= serverStatus.OrderBy THEN
                                                 clientStatus.SyncStatusID
                                             ELSE
                                                 serverStatus.SyncStatusID
