@@ -23,7 +23,7 @@ namespace Pelmerex.Tests;
 /// free port with its own state: accounts, product updates and projects. Each device is its own copy
 /// of the package database pointed at the server, with the services as MauiProgram registers them.
 /// </summary>
-public class ServerJobTests : AppHome, IDisposable
+public partial class ServerJobTests : AppHome, IDisposable
 {
     const string CurrentVersion = "E517ABE6-51E2-4E63-ACE1-65DCBAA59024";
     const string OldVersion = "3F0C9A61-7D2B-4E8A-9C41-0B6E2D5A7F13";

@@ -5,7 +5,7 @@ using System.Text.Json;
 
 namespace PelmerexServer;
 
-public class Store
+public partial class Store
 {
     string _file;
 

@@ -1,0 +1,142 @@
+using System.Collections.Concurrent;
+using System.Data;
+using GalmeFen.Models;
+using GalmeFen.Projects;
+using GalmeFen.User;
+using GalroRel;
+using GalroRel.Models;
+using LorraLix.DataAccess;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Pelmerex.Tests;
+
+/// <summary>
+/// The background engine's realtime sync and project removal against the replacement server, each
+/// device's engine started as the main page starts it. Its first realtime round runs at once, so
+/// each start is one round; a start over the same database is the program started again.
+/// </summary>
+public partial class ServerJobTests
+{
+    const string NeverSynced = "1900-01-01 00:00:00.000";
+
+    [Fact]
+    public async Task RealtimeRoundsCarryLoginsMembersLocksAndPackItemsBetweenDevices()
+    {
+        var (desk, laptop, project, attached) = await TwoDevices();
+        string pack = Guid.NewGuid().ToString().ToUpper(), adder = Guid.NewGuid().ToString().ToUpper();
+        Execute(desk, project.ProjectUserToken,
+            "INSERT INTO zp_Projects_Locks SELECT ProjectID, 'Assets\\Hero.prefab', 1, 'Active', 1, $now, 1, $now FROM zp_Projects WHERE ProjectUserToken = $token",
+            $"INSERT INTO zp_Projects_BravoVans (BravoVanToken, ProjectID, DisplayName, Version, UserToken, CreateDate) SELECT '{pack}', ProjectID, '', '', '{adder}', $now FROM zp_Projects WHERE ProjectUserToken = $token",
+            $"INSERT INTO zp_Projects_BravoVans_Items (BravoVanID, ItemData, ExtraData, ItemType, UniqueAccess, AddedOn, AddedBy, Status, UserCreated, CreateDate, UserModified, ModifyDate) SELECT BravoVanID, 'Hero', 'x=1', 'Prefab', '0', $now, '{adder}', 'Active', 1, $now, 1, $now FROM zp_Projects_BravoVans");
+
+        var events = Round("desk");
+        var login = Assert.Single(events.OfType<RealtimeDataEventArgs>()).RealtimeData;
+        Assert.Equal("Active|1073741824|0|0", string.Join("|", new[] { "Subscription", "Storage", "StorageUsed", "FirstUploadComplete" }.Select(key => login[key])));
+        var available = Assert.Single(events.OfType<UploadDownloadEventArgs>());
+        Assert.Equal((project.ProjectUserToken, (long?)0), (available.ProjectUserToken, available.DownloadAmount));
+        string deviceName = desk.Settings().DeviceDetails.DeviceName;
+        Assert.Equal(2, events.OfType<ProjectUserEventArgs>().Count(u => u.IsActive && u.Email == "ann@example.com" && u.Name == "Ann"));
+        // The members replace the pending row of the share as they attach; Cy has not attached.
+        Assert.Equal([("ann@example.com", deviceName), ("ann@example.com", deviceName), ("cy@example.com", "Pending")],
+            desk.Get<IProjectUserListRetrieveLocal>().Retrieve(project).Select(u => (u.Email, u.DeviceName)).Order());
+
+        Round("laptop");
+        Assert.Equal(["Assets\\Hero.prefab|1|Active|0"], Rows(laptop, attached.ProjectUserToken,
+            "SELECT Value || '|' || LockType || '|' || Status || '|' || UserModified FROM zp_Projects_Locks JOIN zp_Projects USING (ProjectID) WHERE ProjectUserToken = $token"));
+        Assert.Equal([$"{pack}|{adder}|Hero|x=1|Prefab|Active|0"], Rows(laptop, attached.ProjectUserToken,
+            "SELECT BravoVanToken || '|' || UserToken || '|' || ItemData || '|' || ExtraData || '|' || ItemType || '|' || items.Status || '|' || items.UserModified " +
+            "FROM zp_Projects_BravoVans JOIN zp_Projects_BravoVans_Items AS items USING (BravoVanID) JOIN zp_Projects USING (ProjectID) WHERE ProjectUserToken = $token"));
+        Assert.Equal(2, laptop.Get<IProjectUserListRetrieveLocal>().Retrieve(attached).Count(u => u.Email == "ann@example.com" && u.DeviceName == deviceName));
+    }
+
+    [Fact]
+    public async Task WhatARoundDeliveredIsNotSentAgainAndAnEmptyReplyStillCompletesTheRound()
+    {
+        var desk = Device("desk");
+        Assert.True(await desk.Get<ILoginUser>().LogInAsync("ann@example.com", "ann-secret", desk.Settings()));
+        Assert.Single(Round("desk").OfType<RealtimeDataEventArgs>());
+
+        // The next start's round is answered with the token alone: nothing is applied, the round completes.
+        Assert.Empty(Round("desk"));
+
+        // An account removed on the website logs its user out of the device.
+        _serverSettings.Users.RemoveAll(u => u.Email == "ann@example.com");
+        Assert.True(Assert.Single(Round("desk").OfType<RealtimeDataEventArgs>()).RealtimeData.ContainsKey("Logout"));
+    }
+
+    [Fact]
+    public async Task UnlinkingAProjectRemovesItLocallyAndFromTheOtherDevicesMembers()
+    {
+        var (desk, laptop, project, attached) = await TwoDevices();
+        Execute(laptop, attached.ProjectUserToken,
+            "INSERT INTO zp_Projects_Locks SELECT ProjectID, 'Assets\\Hero.prefab', 1, 'Active', 1, $now, 1, $now FROM zp_Projects WHERE ProjectUserToken = $token");
+        Round("laptop");
+        Round("desk");
+        Assert.Equal(3, desk.Get<IProjectUserListRetrieveLocal>().Retrieve(project).Count);
+
+        Assert.True(await laptop.Get<IProjectRemoveProcessor>().RemoveAsync(attached.ProjectUserToken, laptop.Settings()));
+        Round("laptop", device => Rows(device, NeverSynced, "SELECT ProjectType || '|' || (SuspendWatcherEnd <> $token) FROM zp_Projects")
+            .SequenceEqual(["DELETE_MANUAL|1"]));
+        foreach (string table in new[] { "zp_Projects_Users", "zp_Projects_Locks" })
+            Assert.Empty(Rows(laptop, "", $"SELECT * FROM {table}"));
+
+        Round("desk");
+        Assert.Equal(["ann@example.com", "cy@example.com"], desk.Get<IProjectUserListRetrieveLocal>().Retrieve(project).Select(u => u.Email).Order());
+    }
+
+    /// <summary>
+    /// Ann's project shared from the desk and attached on the laptop with her access token; the
+    /// share's first upload is left out.
+    /// </summary>
+    async Task<(IServiceProvider Desk, IServiceProvider Laptop, ProjectModel Project, ProjectModel Attached)> TwoDevices()
+    {
+        var desk = Device("desk");
+        var project = await ShareAsync(desk, "ann@example.com", "ann-secret");
+        Execute(desk, "", "DELETE FROM zp_Sync_Projects");
+        var laptop = Device("laptop");
+        string root = Directory.CreateDirectory(Path.Combine(_home, "Laptop")).FullName;
+        var attached = await laptop.Get<IProjectCreate>().RegisterUserAsync(AccessToken("ann@example.com"), root, laptop.Settings());
+        return (desk, laptop, project, attached);
+    }
+
+    /// <summary>
+    /// Starts the program again on the device's database: its engine through the work controller,
+    /// until its first realtime round is applied (and <paramref name="done"/> holds), within 9 s: less
+    /// than the ~10 s to the next round, so a first round that failed fails the test. Returns the
+    /// realtime events raised.
+    /// </summary>
+    List<EventArgs> Round(string name, Func<IServiceProvider, bool> done = null)
+    {
+        var device = Services(Path.Combine(_home, "devices", name, "PelmerexData.db"));
+        _devices.Add(device);
+        string last = Rows(device, "", "SELECT SettingValue FROM zp_Settings WHERE SettingName = 'REALTIMESYNC'")[0];
+        var events = new ConcurrentQueue<EventArgs>();
+        var controller = device.GetRequiredService<IWorkController>();
+        controller.RealtimeDataEvent += (sender, e) => events.Enqueue(e);
+        controller.Setup(device.Settings());
+        try
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(9);
+            while (Rows(device, "", "SELECT SettingValue FROM zp_Settings WHERE SettingName = 'REALTIMESYNC'")[0] == last || !(done?.Invoke(device) ?? true))
+            {
+                Assert.True(DateTime.UtcNow < deadline, "No realtime round applied on " + name);
+                Thread.Sleep(50);
+            }
+        }
+        finally
+        {
+            controller.Dispose();
+        }
+        return [.. events];
+    }
+
+    /// <summary>Runs the statements on the device's database with $token and $now (UTC).</summary>
+    static void Execute(IServiceProvider device, string token, params string[] statements) =>
+        device.Get<IDataAccessor>().Execute([.. statements.Select(sql => new DataRequest(sql,
+            [new() { Key = "$token", Value = token }, new() { Key = "$now", Value = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.fff") }]))]);
+
+    /// <summary>The first column of the query's rows, sorted, with $token bound.</summary>
+    static List<string> Rows(IServiceProvider device, string token, string sql) =>
+        device.Get<IDataAccessor>().Retrieve(new DataRequest(sql, [new() { Key = "$token", Value = token }]))
+            .Tables[0].Rows.Cast<DataRow>().Select(row => row[0].ToString()).Order(StringComparer.Ordinal).ToList();
+}
