@@ -1,5 +1,5 @@
 using EvleLia;
-using Microsoft.Extensions.DependencyInjection;
+using EvleLia.Host;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Hosting;
@@ -8,12 +8,13 @@ namespace Pelmerex.Tests;
 
 /// <summary>
 /// The app as the program starts it, over a temporary home: MauiProgram.CreateMauiApp, the App from its services
-/// (whose constructor copies the package files), and the window App.CreateWindow makes. One per test process,
+/// (whose constructor copies the package files), and the window App.CreateWindow makes, opened as the host opens it. One per test process,
 /// because MauiProgram's pipe allows one instance.
 /// </summary>
 public sealed class AppFixture : IDisposable
 {
-    static readonly string[] HomeVariables = ["HOME", "XDG_DATA_HOME", "XDG_CONFIG_HOME"];
+    // TMPDIR too: MauiProgram's pipe is a socket in the temporary folder, kept to this process.
+    static readonly string[] HomeVariables = ["HOME", "XDG_DATA_HOME", "XDG_CONFIG_HOME", "TMPDIR"];
     readonly Dictionary<string, string> _savedHome = HomeVariables.ToDictionary(name => name, Environment.GetEnvironmentVariable);
     readonly string _home = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
 
@@ -26,26 +27,27 @@ public sealed class AppFixture : IDisposable
         Environment.SetEnvironmentVariable("HOME", _home);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(_home, ".local", "share")).FullName);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(_home, ".config")).FullName);
+        Environment.SetEnvironmentVariable("TMPDIR", Directory.CreateDirectory(Path.Combine(_home, "tmp")).FullName);
+        // A changed bound value and an animation go through a dispatcher, which a platform gives; with no main
+        // loop here, each call runs at once.
+        Microsoft.Maui.Dispatching.DispatcherProvider.SetCurrent(new TestDispatcher());
         MauiApp = MauiProgram.CreateMauiApp();
-        IApplication app = MauiApp.Services.GetRequiredService<IApplication>();
-        IPlatformApplication.Current = new TestPlatformApplication(MauiApp.Services, app);
-        var context = new MauiContext(MauiApp.Services);
-        Window = (Window)app.CreateWindow(new ActivationState(context));
-        // The Shell creates its pages with the services of the window's handler, as a platform's window gives them.
-        var handler = new TestWindowHandler();
-        handler.SetMauiContext(context);
-        Window.Handler = handler;
+        Window = Program.OpenWindow(MauiApp);
     }
 
+    IShellContentController Content(string route) =>
+        ((Shell)Window.Page).Items.SelectMany(item => item.Items).SelectMany(section => section.Items).Single(c => c.Route == route);
+
     /// <summary>The page that the Shell's content for the route creates (the same page on each call).</summary>
-    public T Page<T>(string route) where T : Page
-    {
-        ShellContent content = ((Shell)Window.Page).Items.SelectMany(item => item.Items).SelectMany(section => section.Items).Single(c => c.Route == route);
-        return (T)((IShellContentController)content).GetOrCreateContent();
-    }
+    public T Page<T>(string route) where T : Page => (T)Content(route).GetOrCreateContent();
+
+    public bool HasPage(string route) => Content(route).Page is not null;
 
     public void Dispose()
     {
+        // The window closes as the host closes it: a main page that was made stops, on Unloaded, the background
+        // engine and threads its constructor started.
+        Program.CloseWindow(Window);
         foreach (var (name, value) in _savedHome)
         {
             Environment.SetEnvironmentVariable(name, value);
@@ -53,16 +55,14 @@ public sealed class AppFixture : IDisposable
         try { Directory.Delete(_home, true); } catch (IOException) { }
     }
 
-    sealed class TestWindowHandler() : Microsoft.Maui.Handlers.ElementHandler<IWindow, object>(ElementMapper)
+    /// <summary>Runs each call at once, on the caller's thread.</summary>
+    sealed class TestDispatcher : Microsoft.Maui.Dispatching.IDispatcher, Microsoft.Maui.Dispatching.IDispatcherProvider
     {
-        protected override object CreatePlatformElement() => new();
-    }
-
-    /// <summary>What a platform's host gives MAUI: the app's services, which EvleLia.ServiceProvider reads.</summary>
-    sealed class TestPlatformApplication(IServiceProvider services, IApplication application) : IPlatformApplication
-    {
-        public IServiceProvider Services => services;
-        public IApplication Application => application;
+        public bool IsDispatchRequired => false;
+        public bool Dispatch(Action action) { action(); return true; }
+        public bool DispatchDelayed(TimeSpan delay, Action action) { Task.Delay(delay).ContinueWith(_ => action()); return true; }
+        public Microsoft.Maui.Dispatching.IDispatcherTimer CreateTimer() => throw new NotSupportedException();
+        public Microsoft.Maui.Dispatching.IDispatcher GetForCurrentThread() => this;
     }
 }
 

@@ -6,7 +6,6 @@ using GalmeFen.User;
 using GalroRel;
 using GalroRel.Models;
 using LorraLix.DataAccess;
-using Microsoft.Extensions.DependencyInjection;
 
 namespace Pelmerex.Tests;
 
@@ -15,14 +14,39 @@ namespace Pelmerex.Tests;
 /// device's engine started as the main page starts it. Its first realtime round runs at once, so
 /// each start is one round; a start over the same database is the program started again.
 /// </summary>
-public partial class ServerJobTests
+public class RealtimeTests : ServerHome
 {
     const string NeverSynced = "1900-01-01 00:00:00.000";
 
     [Fact]
+    public async Task AFileAddedOnOneDeviceIsUploadedWhenAskedAndShowsAsADownloadOnTheOtherWithTheMembersAndTheirActivity()
+    {
+        var (desk, laptop, project, attached) = await TwoDevices(upload: true);
+        var watched = new BlockingCollection<EventArgs>();
+        desk.Get<IWorkController>().FileWatchEvent += (sender, e) => watched.Add(e);
+        Start(desk);
+        TransferTests.Transferred(desk);
+
+        File.WriteAllText(Path.Combine(project.ProjectFolder, "Assets", "Hero.txt"), "hero");
+        TransferTests.Until(() => watched.TryTake(out var e, 100) && e is UploadDownloadEventArgs { UploadAmount: > 0 });
+        await TransferTests.UploadAsync(desk, project);
+        TransferTests.Transferred(desk);
+
+        // Each folder counts its path's length, each file its size and its path's length.
+        long available = "Assets".Length + "ProjectSettings".Length + (27 + @"ProjectSettings\ProjectVersion.txt".Length) + (4 + @"Assets\Hero.txt".Length);
+        var events = Round("laptop");
+        Assert.Equal(available, Assert.Single(events.OfType<UploadDownloadEventArgs>()).DownloadAmount);
+        Assert.Equal(available, Assert.Single(laptop.Get<IProjectListRetrieveLocal>().GetProjects()).DownloadAmount);
+        string deviceName = desk.Settings().DeviceDetails.DeviceName;
+        Assert.Equal([("Ann", deviceName), ("Ann", deviceName)], laptop.Get<IProjectUserListRetrieveLocal>().Retrieve(attached).Select(u => (u.Name, u.DeviceName)));
+        Assert.Equal(["Ann SYNCUP COMPLETE", "Ann SYNCUP COMPLETE"],
+            (await laptop.Get<IProjectUserUsageRetrieveLocal>().RetrieveAsync(attached)).Select(u => $"{u.Name} {u.TransferType} {u.TransferStatus}"));
+    }
+
+    [Fact]
     public async Task RealtimeRoundsCarryLoginsMembersLocksAndPackItemsBetweenDevices()
     {
-        var (desk, laptop, project, attached) = await TwoDevices();
+        var (desk, laptop, project, attached) = await TwoDevices(upload: false);
         string pack = Guid.NewGuid().ToString().ToUpper(), adder = Guid.NewGuid().ToString().ToUpper();
         Execute(desk, project.ProjectUserToken,
             "INSERT INTO zp_Projects_Locks SELECT ProjectID, 'Assets\\Hero.prefab', 1, 'Active', 1, $now, 1, $now FROM zp_Projects WHERE ProjectUserToken = $token",
@@ -67,7 +91,7 @@ public partial class ServerJobTests
     [Fact]
     public async Task UnlinkingAProjectRemovesItLocallyAndFromTheOtherDevicesMembers()
     {
-        var (desk, laptop, project, attached) = await TwoDevices();
+        var (desk, laptop, project, attached) = await TwoDevices(upload: false);
         Execute(laptop, attached.ProjectUserToken,
             "INSERT INTO zp_Projects_Locks SELECT ProjectID, 'Assets\\Hero.prefab', 1, 'Active', 1, $now, 1, $now FROM zp_Projects WHERE ProjectUserToken = $token");
         Round("laptop");
@@ -86,13 +110,14 @@ public partial class ServerJobTests
 
     /// <summary>
     /// Ann's project shared from the desk and attached on the laptop with her access token; the
-    /// share's first upload is left out.
+    /// share's first upload is kept or left out.
     /// </summary>
-    async Task<(IServiceProvider Desk, IServiceProvider Laptop, ProjectModel Project, ProjectModel Attached)> TwoDevices()
+    async Task<(IServiceProvider Desk, IServiceProvider Laptop, ProjectModel Project, ProjectModel Attached)> TwoDevices(bool upload)
     {
         var desk = Device("desk");
-        var project = await ShareAsync(desk, "ann@example.com", "ann-secret");
-        Execute(desk, "", "DELETE FROM zp_Sync_Projects");
+        var project = await ServerJobTests.ShareAsync(desk, "ann@example.com", "ann-secret");
+        if (!upload)
+            Execute(desk, "", "DELETE FROM zp_Sync_Projects");
         var laptop = Device("laptop");
         string root = Directory.CreateDirectory(Path.Combine(_home, "Laptop")).FullName;
         var attached = await laptop.Get<IProjectCreate>().RegisterUserAsync(AccessToken("ann@example.com"), root, laptop.Settings());
@@ -107,11 +132,10 @@ public partial class ServerJobTests
     /// </summary>
     List<EventArgs> Round(string name, Func<IServiceProvider, bool> done = null)
     {
-        var device = Services(Path.Combine(_home, "devices", name, "PelmerexData.db"));
-        _devices.Add(device);
+        using var device = Services(Path.Combine(_home, "devices", name, "PelmerexData.db"));
         string last = Rows(device, "", "SELECT SettingValue FROM zp_Settings WHERE SettingName = 'REALTIMESYNC'")[0];
         var events = new ConcurrentQueue<EventArgs>();
-        var controller = device.GetRequiredService<IWorkController>();
+        var controller = device.Get<IWorkController>();
         controller.RealtimeDataEvent += (sender, e) => events.Enqueue(e);
         controller.Setup(device.Settings());
         try

@@ -42,9 +42,13 @@ public partial class PelmerexService
                 listed.Add(member);
                 member.DeviceName = call["deviceName"];
             }
+            // A transfer's progress: what counts here is whether the device reports an error.
             for (int transfers = reader.ReadUInt16(); transfers > 0; transfers--)
             {
-                reader.ReadString(); reader.ReadString(); reader.ReadInt32(); reader.ReadInt32(); reader.ReadInt32(); reader.ReadString();
+                string transferToken = reader.ReadString(), errorCode = reader.ReadString();
+                reader.ReadInt32(); reader.ReadInt32(); reader.ReadInt32(); reader.ReadString();
+                if (member != null && _store.Transfers.Find(t => Same(t.Token, transferToken) && Same(t.MemberToken, member.Token)) is { } transfer)
+                    transfer.ErrorCode = errorCode;
             }
             for (int locks = reader.ReadUInt16(); locks > 0; locks--)
             {
@@ -123,11 +127,19 @@ public partial class PelmerexService
     }
 
     /// <summary>
-    /// Asks the device of this member to roll the transfer back to a client state and go on from a
-    /// server status (an upload state such as "SendManifest", with "REQUESTED"); sent once.
+    /// An upload the server holds can't go on (a block failed its check against the block list):
+    /// its device is asked, once until it restarts the transfer, to roll it back and build the
+    /// archive and its block list again. The block is refused.
     /// </summary>
-    internal void AskRestart(Member member, string transferToken, string clientState, string serverStatus) =>
-        _store.Restarts.Add(new RestartRequest { Id = NewToken(), MemberToken = member.Token, TransferToken = transferToken, ClientState = clientState, ServerStatus = serverStatus });
+    string Restart(Transfer transfer)
+    {
+        if (!_store.Restarts.Any(r => Same(r.TransferToken, transfer.Token)))
+            _store.Restarts.Add(new RestartRequest
+            {
+                Id = NewToken(), MemberToken = transfer.MemberToken, TransferToken = transfer.Token, ClientState = "BuildOutput", ServerStatus = "REQUESTED",
+            });
+        return "INVALID";
+    }
 
     /// <summary>
     /// One project's entry of a reply: its token and the eight sections in the client's order
@@ -197,7 +209,16 @@ public partial class PelmerexService
             writer.Write(user.ShareDate);
         }
 
-        writer.Write((ushort)0);
+        // The members' transfers: complete, in error while their device reports one, else in progress.
+        var usage = _store.Transfers.Select(t => (Transfer: t, Member: _store.FindMember(t.MemberToken))).Where(t => t.Member.ProjectId == project.Id)
+            .Select(t => (t.Member.MemberToken, t.Transfer.Type, Status: t.Transfer.Status == "COMPLETE" ? "COMPLETE" : t.Transfer.ErrorCode is null or "" ? "INPROGRESS" : "ERROR", t.Transfer.Created))
+            .Where(u => Owed(reply, member.Token, $"usage:{u.MemberToken}|{u.Created}", $"{u.Type}|{u.Status}")).ToList();
+        writer.Write((ushort)usage.Count);
+        foreach (var (memberToken, type, status, created) in usage)
+        {
+            foreach (string text in new[] { memberToken, type, status, created })
+                writer.Write(text);
+        }
         writer.Flush();
         return reply.Deliveries.Count > owed ? data.ToArray() : null;
     }
@@ -235,6 +256,14 @@ public partial class Store
     /// project), then by record key: the record's values as last delivered.
     /// </summary>
     public Dictionary<string, Dictionary<string, string>> Delivered { get; set; } = [];
+}
+
+public partial class Transfer
+{
+    /// <summary>UTC, "yyyy-MM-dd HH:mm:ss.fff": the date of the member's activity.</summary>
+    public string Created { get; set; }
+    /// <summary>The error code its device last reported for it (realtime), or "".</summary>
+    public string ErrorCode { get; set; }
 }
 
 /// <summary>A lock a device holds on a path of a project (type and status as the client keeps them).</summary>
