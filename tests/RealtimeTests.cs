@@ -1,11 +1,14 @@
 using System.Collections.Concurrent;
 using System.Data;
+using System.Security.Cryptography;
 using GalmeFen.Models;
 using GalmeFen.Projects;
 using GalmeFen.User;
 using GalroRel;
 using GalroRel.Models;
 using LorraLix.DataAccess;
+using PelmerexServer;
+using ZenvoLix.Transfer.Models;
 
 namespace Pelmerex.Tests;
 
@@ -41,6 +44,41 @@ public class RealtimeTests : ServerHome
         Assert.Equal([("Ann", deviceName), ("Ann", deviceName)], laptop.Get<IProjectUserListRetrieveLocal>().Retrieve(attached).Select(u => (u.Name, u.DeviceName)));
         Assert.Equal(["Ann SYNCUP COMPLETE", "Ann SYNCUP COMPLETE"],
             (await laptop.Get<IProjectUserUsageRetrieveLocal>().RetrieveAsync(attached)).Select(u => $"{u.Name} {u.TransferType} {u.TransferStatus}"));
+    }
+
+    /// <summary>
+    /// The server refuses an upload block that fails its check against the block list and asks the
+    /// device, in its next realtime round, to restart the upload from its archive; the device rolls
+    /// the upload back, builds it again and completes it.
+    /// </summary>
+    [Fact]
+    public async Task AnUploadWhoseBlockFailsItsCheckIsRolledBackAtTheServersAskAndCompletes()
+    {
+        var desk = Device("desk");
+        var project = await ServerJobTests.ShareAsync(desk, "ann@example.com", "ann-secret");
+        byte[] big = RandomNumberGenerator.GetBytes(8 << 20);
+        File.WriteAllBytes(Path.Combine(project.ProjectFolder, "Assets", "big.bin"), big);
+        var transferEvents = new ConcurrentQueue<FileTransferStatusArgs>();
+        desk.Get<IWorkController>().TransferProcessEvent += (sender, e) => transferEvents.Enqueue((FileTransferStatusArgs)e);
+        Start(desk);
+
+        // Once its blocks are listed, the archive's last block is damaged before it is sent.
+        string[] listed = ["SendManifest", "SendBlocks"];
+        TransferTests.Until(() => listed.Contains(Rows(desk, "", "SELECT TransferStatus FROM zp_Sync_Projects")[0]), poll: 5);
+        string token = Rows(desk, "", "SELECT TransferToken FROM zp_Sync_Projects")[0];
+        using (var archive = File.Open(Path.Combine(desk.Settings().TempFolderPath, token, token + ".zip"), FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
+        {
+            archive.Position = archive.Length - 1;
+            int last = archive.ReadByte();
+            archive.Position = archive.Length - 1;
+            archive.WriteByte((byte)(last ^ 1));
+        }
+        TransferTests.Transferred(desk);
+
+        Assert.Contains(transferEvents, e => e.TransferStatus == "TRANSFER_ROLLBACK" && e.ProjectUserToken == project.ProjectUserToken);
+        Assert.Equal(["BuildOutput|REQUESTED|Processed"], Rows(desk, "", "SELECT RestartClientStatus || '|' || RestartServerStatus || '|' || Status FROM zp_Sync_Restarts"));
+        var held = Assert.Single(Store.Load(_serverSettings.Data).Projects).Versions[^1].Files[@"Assets\big.bin"];
+        Assert.Equal(Convert.ToHexString(SHA256.HashData(big)), held.Hash);
     }
 
     [Fact]

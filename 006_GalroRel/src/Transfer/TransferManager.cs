@@ -114,6 +114,14 @@ namespace GalroRel.Transfer
 
                     foreach (var rollbackTransfer in rollbackTransfers)
                     {
+                        // A transfer of the sync that is still running is stopped first, so that it
+                        // does not go on over what the rollback undoes.
+                        foreach (var running in _runningTransfers.Where((transfer) => transfer.TransferData?.SyncID == rollbackTransfer.TransferData.SyncID))
+                        {
+                            running.Stop(false);
+                            while (running.IsRunning())
+                                _threadSleeper.Sleep(10);
+                        }
                         // Rollbacks run one after another on this thread, ahead of any cleanup or
                         // new transfer.
                         _rollBackProcessor.Process(
