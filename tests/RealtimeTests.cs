@@ -29,6 +29,9 @@ public class RealtimeTests : ServerHome
         desk.Get<IWorkController>().FileWatchEvent += (sender, e) => watched.Add(e);
         Start(desk);
         TransferTests.Transferred(desk);
+        while (watched.TryTake(out _))
+        {
+        }
 
         File.WriteAllText(Path.Combine(project.ProjectFolder, "Assets", "Hero.txt"), "hero");
         TransferTests.Until(() => watched.TryTake(out var e, 100) && e is UploadDownloadEventArgs { UploadAmount: > 0 });
