@@ -164,7 +164,7 @@ public class TransferTests : ServerHome
     static List<string> Items(List<ProjectTransferItemModel> items) => [.. items.Select(i => $"{i.ItemType} {i.RelativePath} {i.Status}").Order(StringComparer.Ordinal)];
 
     /// <summary>The Upload button's handler: storage check and transfer validation, then the transfer scheduled.</summary>
-    static async Task UploadAsync(IServiceProvider device, ProjectModel project)
+    internal static async Task UploadAsync(IServiceProvider device, ProjectModel project)
     {
         var settings = device.Settings();
         var storage = await device.Get<IProjectStorageCheck>().CheckStorageAsync(project, 0, settings);
@@ -184,10 +184,10 @@ public class TransferTests : ServerHome
     }
 
     /// <summary>Waits until every transfer of the device is complete on both sides.</summary>
-    static void Transferred(IServiceProvider device) => Until(() =>
+    internal static void Transferred(IServiceProvider device) => Until(() =>
         Rows(device, "SELECT SyncID FROM zp_Sync_Projects WHERE NOT (TransferStatus = 'Complete' AND ServerTransferStatus = 'COMPLETE')").Count == 0);
 
-    static void Until(Func<bool> done, int seconds = 30, int poll = 50)
+    internal static void Until(Func<bool> done, int seconds = 30, int poll = 50)
     {
         for (var deadline = DateTime.UtcNow.AddSeconds(seconds); !done(); Thread.Sleep(poll))
         {

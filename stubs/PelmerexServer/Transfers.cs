@@ -37,7 +37,7 @@ public partial class PelmerexService
         transfer = new Transfer
         {
             Token = NewToken(), ClientToken = call["clientToken"], MemberToken = member.Token, Type = call["transferType"],
-            Status = "REQUESTED", BaseVersion = member.SyncedVersion, TargetVersion = project.Versions.Count,
+            Status = "REQUESTED", BaseVersion = member.SyncedVersion, TargetVersion = project.Versions.Count, Created = Now(),
         };
         _store.Transfers.Add(transfer);
         if (call["receivers"] is { Length: > 0 } receivers)
@@ -130,7 +130,8 @@ public partial class PelmerexService
 
     /// <summary>
     /// Takes one block of an upload, decrypted with its chain value, and keeps it only when it
-    /// matches that value. With the last block the upload is applied and complete.
+    /// matches that value; one that does not is refused and the device asked to restart the upload.
+    /// With the last block the upload is applied and complete.
     /// </summary>
     public string UploadProjectBlock(Call call)
     {
@@ -144,10 +145,10 @@ public partial class PelmerexService
         }
         catch (Exception ex) when (ex is FormatException or CryptographicException)
         {
-            return "INVALID";
+            return Restart(transfer);
         }
         if (Chain(number == 1 ? "" : transfer.Chains[number - 2], block) != transfer.Chains[number - 1])
-            return "INVALID";
+            return Restart(transfer);
         File.WriteAllBytes(TransferFile(transfer, number + ".block"), block);
         if (Enumerable.Range(1, transfer.Chains.Count).All(n => File.Exists(TransferFile(transfer, n + ".block"))))
             ApplyUpload(transfer);
@@ -186,6 +187,7 @@ public partial class PelmerexService
     public string RestartSyncStart(Call call)
     {
         var transfer = Find(call);
+        _store.Restarts.RemoveAll(r => Same(r.TransferToken, transfer?.Token));
         if (transfer != null && transfer.Status != "COMPLETE")
         {
             if (transfer.Type == "SYNCUP")
@@ -348,7 +350,7 @@ public partial class PelmerexService
 }
 
 /// <summary>One upload or download of a member's device, under the token the handshake gave it.</summary>
-public class Transfer
+public partial class Transfer
 {
     public string Token { get; set; }
     /// <summary>The device's key for its handshake: the same one is answered with the same transfer.</summary>
