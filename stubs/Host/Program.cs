@@ -50,8 +50,6 @@ public class Program(IServiceProvider services) : IPlatformApplication
         Shell shell = (Shell)window.Page;
         Page page = ((IShellContentController)shell.CurrentItem.CurrentItem.CurrentItem).GetOrCreateContent();
         Console.WriteLine($"Page opened: {page.GetType().Name} ({shell.CurrentState.Location})");
-        ((IWindow)window).Created();
-        ((IWindow)window).Activated();
 
         // The launch, after the window, as on the platform: MauiProgram reads the command line itself.
         mauiApp.Services.GetRequiredService<ILifecycleEventService>().InvokeEvents<WindowsLifecycle.OnLaunched>(
@@ -86,6 +84,7 @@ public class Program(IServiceProvider services) : IPlatformApplication
     /// The platform's launch of the app: it becomes the current platform application, and it and the
     /// window that App.CreateWindow makes get their context through their handlers: the Shell creates
     /// its pages with the window's services, and animations find their manager in the app's.
+    /// The window is then created and activated, as the platform shows it.
     /// </summary>
     public static Window OpenWindow(MauiApp mauiApp)
     {
@@ -98,6 +97,8 @@ public class Program(IServiceProvider services) : IPlatformApplication
         WindowHandler windowHandler = new HostWindowHandler();
         windowHandler.SetMauiContext(context);
         window.Handler = windowHandler;
+        ((IWindow)window).Created();
+        ((IWindow)window).Activated();
         return window;
     }
 
