@@ -36,20 +36,12 @@ public class TransferTests : ServerHome
     }
 
     [Fact]
-    public async Task AnUploadLeavesTheProjectsNestedFoldersAndFilesOnTheServer()
-    {
-        var desk = Device("desk");
-        await ShareTreeAsync(desk);
-
-        Assert.Equal(Tree(Desk), Held());
-        Assert.Contains("E-mail to cy@example.com: attach project 'Game'", _output.ToString());
-    }
-
-    [Fact]
     public async Task ADownloadBringsTheProjectAndThenItsChangesAndDeletionsToAnotherDevice()
     {
         var desk = Device("desk");
         var shared = await ShareTreeAsync(desk);
+        Assert.Equal(Tree(Desk), Held());
+        Assert.Contains("E-mail to cy@example.com: attach project 'Game'", _output.ToString());
         var laptop = Device("laptop");
         var project = await laptop.Get<IProjectCreate>().RegisterUserAsync(AccessToken("ann@example.com"), Path.Combine(_home, "Documents", "Laptop"), laptop.Settings());
         Start(laptop);

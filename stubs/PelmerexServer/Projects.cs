@@ -156,7 +156,6 @@ public partial class PelmerexService
             return DataSetXml.Of();
         var project = _store.ProjectOf(member);
         var changes = Pending(member);
-        var latest = Store.At(project, project.Versions.Count);
         string token = new Guid(MD5.HashData(Encoding.UTF8.GetBytes($"{member.Token}:{member.SyncedVersion}:{project.Versions.Count}"))).ToString().ToUpper();
         string date = Now();
         XElement Folder(string path, string status) => DataSetXml.Row("Folder", ("FolderPath", path), ("Status", status), ("FolderSize", 0), ("ModifyDate", date));
