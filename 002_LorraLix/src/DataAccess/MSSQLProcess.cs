@@ -255,10 +255,12 @@ namespace LorraLix.DataAccess
 								foreach (DataParameter par in request.Parameters)
 								{
 									SqlParameter parameter = command.CreateParameter();
-									// Only this async path sets SqlDbType from the parameter. The
-									// default of 0 is BigInt, so text values rely on conversion
-									// when this is set.
-									parameter.SqlDbType = par.Type;
+									// As in the sync path, SqlDbType is inferred from the value;
+									// it is set explicitly only for table-valued parameters.
+									if (par.Type == SqlDbType.Structured)
+									{
+										parameter.SqlDbType = par.Type;
+									}
 									parameter.ParameterName = par.Key;
 
 									if (par.Value == "NULL")
