@@ -57,7 +57,7 @@ public class SharedLayerTests
     }
 
     /// <summary>Answers one SOAP call on 127.0.0.1 with the given status and result text.</summary>
-    static async Task<(string Body, string Action, string Result)> CallAsync(HttpStatusCode status, string result)
+    static async Task<(string Body, string Action, string Result)> CallAsync(HttpStatusCode status, string result, string userName = "abc")
     {
         var listener = new HttpListener();
         int port = Random.Shared.Next(20000, 60000);
@@ -80,7 +80,7 @@ public class SharedLayerTests
         try
         {
             var accessor = Services(":memory:").GetRequiredService<IExternalAccessor>();
-            string text = await accessor.MakeRequestAsync("LoginUser", new() { { "versionToken", "V1" }, { "eUserName", "abc" } },
+            string text = await accessor.MakeRequestAsync("LoginUser", new() { { "versionToken", "V1" }, { "eUserName", userName } },
                 new Connection($"http://127.0.0.1:{port}/Service.asmx", ns));
             var (body, action) = await served;
             return (body, action, text);
@@ -95,6 +95,10 @@ public class SharedLayerTests
         Assert.Equal("http://tempuri.org/LoginUser", action);
         Assert.Contains("<LoginUser xmlns=\"http://tempuri.org/\"><versionToken>V1</versionToken><eUserName>abc</eUserName></LoginUser>", body);
         Assert.Equal("OK-42", result);
+
+        // An ampersand is percent-encoded with the rest, so the envelope stays XML.
+        (body, _, _) = await CallAsync(HttpStatusCode.OK, "OK", "R&D team");
+        Assert.Contains("<eUserName>R%26D%20team</eUserName>", body);
     }
 
     [Fact]

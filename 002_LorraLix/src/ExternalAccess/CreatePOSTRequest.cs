@@ -86,7 +86,8 @@ namespace LorraLix.ExternalAccess
 
         /// <summary>
         /// A null key or value is written as the literal text "NULL". Strings longer than 32766
-        /// characters are written unchanged.
+        /// characters are written unchanged; shorter ones are percent-encoded, ampersands too, so
+        /// that they cannot break the XML envelope.
         /// </summary>
         private static string EscapeURL(string input)
         {
@@ -96,7 +97,7 @@ namespace LorraLix.ExternalAccess
             }
             else
             {
-                return input.Length <= 32766 ? Uri.EscapeUriString(input).ToString() : input;
+                return input.Length <= 32766 ? Uri.EscapeUriString(input).Replace("&", "%26") : input;
             }
         }
     }
