@@ -27,9 +27,9 @@ namespace GalmeFen.Projects
             {
                 var findFoldersResult = bd.Retrieve(GetMatchingFolder(folderPath), "");
 
-                // This requires exactly one matching row; if the path matches two projects, for
-                // example nested roots, it reports the folder as not in use.
-                if ((findFoldersResult.Tables.Count > 0) && (findFoldersResult.Tables[0].Rows.Count == 1))
+                // Any matching row means the folder is in use, including when the path matches
+                // several projects, for example nested roots.
+                if ((findFoldersResult.Tables.Count > 0) && (findFoldersResult.Tables[0].Rows.Count >= 1))
                 {
                     return true;
                 }
@@ -50,7 +50,7 @@ namespace GalmeFen.Projects
             {
                 var findFoldersResult = await bd.RetrieveAsync(GetMatchingFolder(folderPath), "");
 
-                if ((findFoldersResult.Tables.Count > 0) && (findFoldersResult.Tables[0].Rows.Count == 1))
+                if ((findFoldersResult.Tables.Count > 0) && (findFoldersResult.Tables[0].Rows.Count >= 1))
                 {
                     return true;
                 }
