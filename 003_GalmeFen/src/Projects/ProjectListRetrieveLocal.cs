@@ -94,9 +94,8 @@ namespace GalmeFen.Projects
         {
             try
             {
-                // Unlike GetProjects, this path never reads the last critical transfer.
-                // LastTransferCriticalError keeps the false that ProcessProject passed in, and
-                // neither transfer amount is set.
+                // Like GetProjects, this path reads the last critical transfer for each project
+                // and sets the matching transfer amount.
                 List<ProjectModel> projectModel = ProcessProject(await _dataAccessor.RetrieveAsync(GetAllProjectsRequest()));
 
                 foreach (ProjectModel thisModel in projectModel)
@@ -104,6 +103,20 @@ namespace GalmeFen.Projects
                     List<ProjectUserModel> getUsers = await _userListRetriever.RetrieveAsync(thisModel);
                     thisModel.ProjectUsers.AddRange(getUsers);
                     thisModel.UploadAmount=await _uploadAmountGetter.GetTotalSizeAsync(thisModel.ProjectUserToken);
+
+                    ProjectCriticalErrorModel lastCriticalError = await _lastTransferCriticalGetter.LastTransferCriticalDataAsync(thisModel.ProjectUserToken);
+                    thisModel.LastTransferCriticalError=lastCriticalError.IsCritical;
+                    if(thisModel.LastTransferCriticalError==true)
+                    {
+                        if(lastCriticalError.IsUpload==true)
+                        {
+                            thisModel.UploadTransferAmount=lastCriticalError.TransferAmount;
+                        }
+                        else
+                        {
+                            thisModel.DownloadTransferAmount=lastCriticalError.TransferAmount;
+                        }
+                    }
                 }
 
                 return projectModel;
