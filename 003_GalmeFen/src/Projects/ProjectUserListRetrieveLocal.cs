@@ -149,12 +149,12 @@ internal class ProjectUserListRetrieveLocal : IProjectUserListRetrieveLocal
 
                 var shareTypeString = projectRow["ShareType"].ToString();
 
-                if (shareTypeString == null)
+                if (string.IsNullOrEmpty(shareTypeString))
                 {
                     continue;
                 }
 
-                // int.Parse throws on an empty or non-numeric ShareType, which aborts the whole
+                // int.Parse throws on a non-numeric ShareType, which aborts the whole
                 // list rather than skipping the row.
                 ShareTypes shareType = (ShareTypes)int.Parse(shareTypeString);
 
