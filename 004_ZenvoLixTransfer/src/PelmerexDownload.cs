@@ -349,6 +349,10 @@ namespace ZenvoLix.Transfer
 					{
 						ProcessTry("CONN_MAINT", ex6.Message + Environment.NewLine + ex6.InnerException?.Message + Environment.NewLine + ex6.StackTrace);
 					}
+					else
+					{
+						ProcessTry("ERROR_UNKNOWN", ex6.Message + Environment.NewLine + ex6.InnerException?.Message + Environment.NewLine + ex6.StackTrace);
+					}
 				}
 				catch (Exception ex7)
 				{
