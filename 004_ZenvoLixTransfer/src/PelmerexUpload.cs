@@ -360,8 +360,7 @@ namespace ZenvoLix.Transfer
                 }
                 catch (System.Net.WebException ex)
                 {
-                    // Web failures with any other status fall through silently and the loop
-                    // repeats without counting a retry or sleeping.
+                    // Web failures with any other status are counted as unknown retries.
                     if(ex.Status == System.Net.WebExceptionStatus.ConnectFailure)
                     {
                         ProcessTry("CONN_UNAVAILABLE", ex.Message + Environment.NewLine + ex.InnerException?.Message + Environment.NewLine + ex.StackTrace);
@@ -373,6 +372,10 @@ namespace ZenvoLix.Transfer
                     else if (ex.Status == System.Net.WebExceptionStatus.ProtocolError)
                     {
                         ProcessTry("CONN_MAINT", ex.Message + Environment.NewLine + ex.InnerException?.Message + Environment.NewLine + ex.StackTrace);
+                    }
+                    else
+                    {
+                        ProcessTry("ERROR_UNKNOWN", ex.Message + Environment.NewLine + ex.InnerException?.Message + Environment.NewLine + ex.StackTrace);
                     }
                 }
                 catch (System.IO.IOException ex)
