@@ -70,6 +70,22 @@ public class TransferTests : ServerHome
         Assert.Equal(["ASSETS/Docs 0", "ASSETS/EMPTY/Inner 0", "ASSETS/Empty 0", "ASSETS/NEW/Deep 0", "ASSETS/New 0", "Assets 0", "ProjectSettings 0",
             "ASSETS/Docs/b.txt 0", "ASSETS/NEW/Deep/d.txt 0", "ProjectSettings/ProjectVersion.txt 0"], Recorded(laptop));
         Assert.Empty(await laptop.Get<IProjectUploadItemsRetrieve>().RetrieveAsync(project));
+
+        // A deleted folder's underscore stands for itself: its sibling AXB stays on both devices.
+        Write(Desk, Path.Combine("Assets", "A_B", "x.txt"), "x");
+        Write(Desk, Path.Combine("Assets", "AXB", "y.txt"), "y");
+        Until(() => upload.RetrieveAsync(shared).Result.Count == 4);
+        await UploadAsync(desk, shared);
+        Transferred(desk);
+        await DownloadAsync(laptop, project);
+        Directory.Delete(Path.Combine(Desk, "Assets", "A_B"), true);
+        Until(() => upload.RetrieveAsync(shared).Result.Count > 0);
+        Assert.Equal(["File ASSETS/A_B/x.txt Deleted", "Folder ASSETS/A_B Deleted"], Items(await upload.RetrieveAsync(shared)));
+        await UploadAsync(desk, shared);
+        Transferred(desk);
+        await DownloadAsync(laptop, project);
+        Assert.Equal(Tree(Desk), Tree(project.ProjectFolder));
+        Assert.Contains("ASSETS/AXB/y.txt 0", Recorded(laptop));
     }
 
     [Fact]

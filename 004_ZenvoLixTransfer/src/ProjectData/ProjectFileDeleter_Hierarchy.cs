@@ -74,12 +74,13 @@ namespace ZenvoLix.Transfer.ProjectData
                                                     UPPER(folders.FolderPath) || '" + Path.DirectorySeparatorChar.ToString() + @"' || UPPER(folders.FolderName)
                                                 END || '" + Path.DirectorySeparatorChar.ToString() + @"' 
                                             LIKE
+                                                REPLACE(REPLACE(REPLACE(
                                                 CASE
                                                     WHEN $folderPath = '' THEN
                                                         UPPER($folderName)
                                                     ELSE
                                                         UPPER($folderPath) || '" + Path.DirectorySeparatorChar.ToString() + @"' || UPPER($folderName)
-                                                    END || '" + Path.DirectorySeparatorChar.ToString() + @"%'
+                                                    END || '" + Path.DirectorySeparatorChar.ToString() + @"', '!', '!!'), '%', '!%'), '_', '!_') || '%' ESCAPE '!'
                                     )
                         )
                 ;";
