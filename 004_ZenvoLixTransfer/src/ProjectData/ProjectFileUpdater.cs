@@ -38,8 +38,8 @@ namespace ZenvoLix.Transfer.ProjectData
         /// </summary>
         public void Update(TransferDataModel transferData, string filePath, string fileName, string fileSize, string modifyDate, string userModified) {
 
-            // Here LastSyncDownDate is set when userModified is 1, the reverse of the condition
-            // used by the creator.
+            // Here LastSyncDownDate is set when userModified is "0", the same condition used by the
+            // creator; the value is bound as text, so it is compared with the text '0'.
             string query = @"
                 UPDATE
                     zp_Projects_Files                                        
@@ -51,7 +51,7 @@ namespace ZenvoLix.Transfer.ProjectData
                     ModifyDate = $syncDate,
                     UserModified = $userModified,
                     LastSyncDownDate = CASE
-                                            WHEN $userModified = 1 THEN
+                                            WHEN $userModified = '0' THEN
                                                 $fileModifiedDate
                                             ELSE
                                                 NULL
