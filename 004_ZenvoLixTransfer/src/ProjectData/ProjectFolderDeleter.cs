@@ -48,19 +48,20 @@ namespace ZenvoLix.Transfer.ProjectData
                                 AND UPPER(FolderName) = UPPER($folderName)
                             )
                             OR
+                                instr(
                                 CASE
                                     WHEN FolderPath = '' THEN
                                         UPPER(FolderName)
                                     ELSE
                                         UPPER(FolderPath) || '{Path.DirectorySeparatorChar}' || UPPER(FolderName)
-                                    END || '{Path.DirectorySeparatorChar}'
-                                LIKE
+                                    END || '{Path.DirectorySeparatorChar}',
                                     CASE
                                         WHEN $folderPath = '' THEN
                                             UPPER($folderName)
                                         ELSE
                                             UPPER($folderPath) || '{Path.DirectorySeparatorChar}' || UPPER($folderName)
-                                        END || '{Path.DirectorySeparatorChar}%'
+                                        END || '{Path.DirectorySeparatorChar}'
+                                ) = 1
                             )
                 ;
             """;
