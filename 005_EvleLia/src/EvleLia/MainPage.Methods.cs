@@ -608,10 +608,12 @@ public partial class MainPage : ContentPage
                 {
                     var typeSelection = GalmeFen.Helper.ShareTypes.Blocked;
 
-                    // Every radio button on the page is scanned and the first checked one wins, so
-                    // all recipients get the same access type; with none checked the type stays
-                    // Blocked.
-                    var foundControls = this.Content.GetVisualTreeDescendants().Where(x => x is ZPRadioButton).Select(i => (ZPRadioButton)i).ToList();
+                    // Only the radio buttons in this recipient's row are scanned and the first
+                    // checked one wins; with none checked the type stays Blocked.
+                    var shareUserGrid = RetrieveShareUserGridFromUniqueID(thisShareUser.UniqueID);
+                    var foundControls = shareUserGrid is null
+                        ? new List<ZPRadioButton>()
+                        : shareUserGrid.GetVisualTreeDescendants().Where(x => x is ZPRadioButton).Select(i => (ZPRadioButton)i).ToList();
                     foreach (var foundControl in foundControls)
                     {
                         if (foundControl.Checked)
