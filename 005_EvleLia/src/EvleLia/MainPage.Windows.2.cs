@@ -115,7 +115,7 @@ public partial class MainPage : ContentPage
                             _runningTransfer.DownloadData.SetCriticalErrorStatus(true);
                             _runningTransfer.CriticalError = true;
 
-                            SetAllUploadDownloadStyles();
+                            MainThread.InvokeOnMainThreadAsync(SetAllUploadDownloadStyles);
 
                             MainThread.InvokeOnMainThreadAsync(() =>
                             {
