@@ -855,10 +855,10 @@ namespace EvleLia
                                                                  .Where(e => e is ZPRadioButton button)
                                                                  .Select(e => (ZPRadioButton)e)
                                                                  .ToList()) {
-                    // All checked radio buttons in the page content are unchecked, whatever group
-                    // they are in, so only one ZPRadioButton on the whole page stays checked after
-                    // a click.
-                    if (button.Checked) {
+                    // The checked radio buttons of the clicked one's group (its RadioID, the share
+                    // row's unique ID) are unchecked; other rows and the checkbox-with-text boxes
+                    // keep their state.
+                    if (button.Checked && button.RadioID == clickedButton.RadioID) {
                         if (Resources.TryGetValue("ZPCheckboxUnselected", out var style)) {
                             if (style is Style styleObject)
                                 button.Style = styleObject;
