@@ -49,7 +49,7 @@ public class StartTests(AppFixture fixture)
         try
         {
             Assert.True(Program.HandToRunningInstance(["--not-a-link", "pelmerex://6F9619FF-8B86-D011-B42D-00CF4FC964FF/",
-                "pelmerex://ShareFolder?folder=/tmp/Shared%20Work", "pelmerex://folderA0B1C2D3-0000-4000-8000-000000000001/"]));
+                "pelmerex://ShareFolder?folder=/tmp/Shared%20Work", "pelmerex://ShareFolder?folder=/tmp/R%26D", "pelmerex://folderA0B1C2D3-0000-4000-8000-000000000001/"]));
 
             Assert.True(received.TryTake(out ProtocolEventArgs registration, 10000));
             Assert.Equal(ProtocolTypes.FullRegistration, registration.ProtocolType);
@@ -57,6 +57,9 @@ public class StartTests(AppFixture fixture)
             Assert.True(received.TryTake(out ProtocolEventArgs shareFolder, 10000));
             Assert.Equal(ProtocolTypes.ShareFolder, shareFolder.ProtocolType);
             Assert.Equal(new Dictionary<string, string> { ["folderpath"] = "/tmp/Shared Work" }, shareFolder.ProtocolArgs);
+            // An encoded ampersand belongs to the path.
+            Assert.True(received.TryTake(out shareFolder, 10000));
+            Assert.Equal(new Dictionary<string, string> { ["folderpath"] = "/tmp/R&D" }, shareFolder.ProtocolArgs);
             Assert.True(received.TryTake(out ProtocolEventArgs openFolder, 10000));
             Assert.Equal(ProtocolTypes.OpenFolder, openFolder.ProtocolType);
             Assert.Equal(new Dictionary<string, string> { ["projectUserToken"] = "A0B1C2D3-0000-4000-8000-000000000001" }, openFolder.ProtocolArgs);

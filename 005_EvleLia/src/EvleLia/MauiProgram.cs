@@ -111,22 +111,22 @@ public static class MauiProgram
     {
         ProtocolTypes ptype = ProtocolTypes.FullRegistration;
         Dictionary<string, string> values = new Dictionary<string, string>();
-        var inputs = HttpUtility.UrlDecode(input).Split("://");
+        var inputs = input.Split("://");
         if (inputs.Length < 2)
             return null;
 
-        string firstCheck = inputs[1];
+        string firstCheck = HttpUtility.UrlDecode(inputs[1]);
         if (firstCheck.StartsWith("ShareFolder?"))
         {
             ptype = ProtocolTypes.ShareFolder;
-            foreach (string parameter in firstCheck.Split('&'))
+            foreach (string parameter in inputs[1].Split('&'))
             {
                 string[] splitParameter = parameter.Split('=');
                 if (splitParameter.Length == 2)
                 {
                     try
                     {
-                        values.Add("folderpath", splitParameter[1]);
+                        values.Add("folderpath", HttpUtility.UrlDecode(splitParameter[1]));
                     }
                     catch (ArgumentException)
                     {
