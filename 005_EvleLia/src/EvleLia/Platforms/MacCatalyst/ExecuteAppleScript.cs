@@ -1,3 +1,4 @@
+using System;
 using Foundation;
 
 namespace EvleLia.Platforms.MacCatalyst
@@ -7,14 +8,18 @@ namespace EvleLia.Platforms.MacCatalyst
         // This method takes a command string and executes it, returning the result.
         public string ExecuteCommand(string command)
         {
-            // Errors from compile or execute land in the output dictionary and are not checked; a
-            // failed run returns whatever StringValue yields.
+            // Errors from compile or execute land in the output dictionary and are raised as an
+            // exception carrying that dictionary's description.
             try
             {
                 NSDictionary? execOutput = null;
                 NSAppleScript script = new NSAppleScript(command);
-                script.CompileAndReturnError(out execOutput);
-                return script.ExecuteAndReturnError(out execOutput).StringValue;
+                if (!script.CompileAndReturnError(out execOutput))
+                    throw new InvalidOperationException(execOutput?.ToString());
+                NSAppleEventDescriptor? result = script.ExecuteAndReturnError(out execOutput);
+                if (result == null)
+                    throw new InvalidOperationException(execOutput?.ToString());
+                return result.StringValue;
             }
             catch
             {
