@@ -28,10 +28,10 @@ namespace EvleLia.Platforms.MacCatalyst
 
                 UNUserNotificationCenter.Current.AddNotificationRequest(request, err2 =>
                 {
-                    // This runs on a callback thread, so the exception does not reach the caller
-                    // of ShowNotification.
+                    // This runs on a callback thread, so a failure is only logged and the
+                    // notification is dropped.
                     if (err2 is not null)
-                        throw new Exception($"Failed to schedule notification: {err2}");
+                        Console.WriteLine($"Failed to schedule notification: {err2}");
                 });
             });
         }
