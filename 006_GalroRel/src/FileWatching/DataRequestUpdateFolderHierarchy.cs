@@ -67,12 +67,13 @@ namespace GalroRel.FileWatching
                                         UPPER(FolderPath) || '" + Path.DirectorySeparatorChar + @"' || UPPER(FolderName)
                                     END || '" + Path.DirectorySeparatorChar + @"'
                                 LIKE
+                                    REPLACE(REPLACE(REPLACE(
                                     CASE
                                         WHEN $folderPath = '' THEN
                                             UPPER($folderName)
                                         ELSE
                                             UPPER($folderPath) || '" + Path.DirectorySeparatorChar + @"' || UPPER($folderName)
-                                        END || '" + Path.DirectorySeparatorChar + @"%'
+                                        END || '" + Path.DirectorySeparatorChar + @"', '!', '!!'), '%', '!%'), '_', '!_') || '%' ESCAPE '!'
                             )
             ;";
 
