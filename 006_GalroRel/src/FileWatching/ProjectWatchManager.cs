@@ -157,12 +157,15 @@ namespace GalroRel.FileWatching
                         }
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
-                    // Any failure, such as a database error from GetPaths, ends this monitoring
-                    // thread for good; existing watchers keep running but the list is no longer
-                    // refreshed.
-                    break;
+                    // A failure, such as a database error from GetPaths, is logged and the refresh
+                    // is tried again after the usual interval; existing watchers keep running.
+                    System.Diagnostics.Trace.TraceError($"Project watch refresh failed: {ex}");
+                    for (int step = 0; step < SleepSteps && _doProcess; step++)
+                    {
+                        _threadSleeper.Sleep(10);
+                    }
                 }
             }
         }
