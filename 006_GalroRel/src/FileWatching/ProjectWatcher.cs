@@ -323,9 +323,20 @@ namespace GalroRel.FileWatching
                     Models.FullCheckEventArgs fullCheckStartedEvent = new(ProjectData.ProjectUserToken, true);
                     FileWatchEvent?.Invoke(this, fullCheckStartedEvent);
 
-                    // If Process throws, the exception is not caught here and ends this thread,
-                    // and the false event is never raised.
-                    _fullCheck.Process(ProjectData);
+                    // If Process throws, the exception is logged and the false event is still
+                    // raised so the thread keeps processing the queue.
+                    try
+                    {
+                        _fullCheck.Process(ProjectData);
+                    }
+                    catch (Exception ex)
+                    {
+                        try
+                        {
+                            _logger.Log("Full check failed for project " + ProjectData.ProjectID + ". " + ex.Message + "; " + ex.StackTrace);
+                        }
+                        catch { }
+                    }
 
                     fullCheckStartedEvent = new(ProjectData.ProjectUserToken, false);
                     FileWatchEvent?.Invoke(this, fullCheckStartedEvent);
