@@ -68,7 +68,7 @@ namespace GalroRel.RealtimeSync
                     var parameterList = new List<DataParameter>()
                         {
                             new DataParameter () { Key = "$projectUserToken", Value = projectUserToken },
-                            new DataParameter () { Key = "$syncAvailable", Value = available.ToString() },
+                            new DataParameter () { Key = "$syncAvailable", Value = available.ToString(System.Globalization.CultureInfo.InvariantCulture) },
                             new DataParameter () { Key = "$syncRequired", Value = (required.ToString() == "True") ? "1" : "0" },
                         };
 
