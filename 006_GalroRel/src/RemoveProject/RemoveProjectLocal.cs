@@ -52,7 +52,7 @@ internal class RemoveProjectLocal : IRemoveProjectLocal
 
             // Clash details are reached through clashes, files and folders, so this must run
             // before those rows are deleted, or the subquery finds nothing and the details are
-            // left behind. The subquery selects file IDs and matches them against FileClashID.
+            // left behind. The subquery selects clash IDs and matches them against FileClashID.
             query = @"
                     DELETE
                     FROM
@@ -61,7 +61,7 @@ internal class RemoveProjectLocal : IRemoveProjectLocal
                         FileClashID IN
                             (
                                 SELECT
-                                    files.FileID
+                                    clashes.FileClashID
                                 FROM
                                     zp_Projects_Files_Clashes AS clashes
                                     INNER JOIN zp_Projects_Files AS files
