@@ -58,7 +58,18 @@ internal class RemoveProjectManager : IRemoveProjectManager
                 List<ProjectRemoveModel> projectsModel = this.removeProjectRetriever.Retrieve();
                 foreach (ProjectRemoveModel project in projectsModel)
                 {
-                    this.removeProjectProcessor.RemoveProject(project);
+                    try
+                    {
+                        this.removeProjectProcessor.RemoveProject(project);
+                    }
+                    catch (Exception e)
+                    {
+                        try
+                        {
+                            this.logger.Log("Error processing remove project data. " + e.Message + "; " + e.StackTrace);
+                        }
+                        catch { }
+                    }
                     // Checked after each project so that shutdown does not wait for the whole
                     // batch to finish.
                     if (!_doProcess) return;
