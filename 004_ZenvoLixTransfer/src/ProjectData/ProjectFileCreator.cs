@@ -54,7 +54,7 @@ namespace ZenvoLix.Transfer.ProjectData
                     $syncDate,
                     $userModified,
                     CASE
-                        WHEN $userModified = 0 THEN
+                        WHEN $userModified = '0' THEN
                             $fileCreateDate
                         ELSE
                             NULL
