@@ -25,12 +25,13 @@ namespace EvleLia
         {
             try
             {
-                // Uncheck all ZPRadioWithText items.
+                // Uncheck the ZPRadioWithText items of the clicked one's group (its RadioID); the
+                // share rows' radio buttons keep their state.
                 foreach (ZPRadioButton thisButton in Content.GetVisualTreeDescendants().Where(b => b is ZPRadioButton).Select(i => (ZPRadioButton)i).ToList())
                 {
                     // Only buttons that are currently checked are restyled and unchecked. Buttons
                     // already unchecked keep whatever style they have.
-                    if (thisButton.Checked)
+                    if (thisButton.Checked && thisButton.RadioID == clickedButton.RadioID)
                     {
                         // The unselected style is applied only when the resource exists and is a
                         // Style. Otherwise only Checked changes.
