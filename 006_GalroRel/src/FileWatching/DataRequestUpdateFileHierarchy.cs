@@ -79,12 +79,13 @@ namespace GalroRel.FileWatching
                                                         UPPER(folders.FolderPath) || '" + Path.DirectorySeparatorChar + @"' || UPPER(folders.FolderName)
                                                     END || '" + Path.DirectorySeparatorChar + @"' 
                                                 LIKE
+                                                    REPLACE(REPLACE(REPLACE(
                                                     CASE
                                                         WHEN $folderPath = '' THEN
                                                             UPPER($folderName)
                                                         ELSE
                                                             UPPER($folderPath) || '" + Path.DirectorySeparatorChar + @"' || UPPER($folderName)
-                                                        END || '" + Path.DirectorySeparatorChar + @"%'
+                                                        END || '" + Path.DirectorySeparatorChar + @"', '!', '!!'), '%', '!%'), '_', '!_') || '%' ESCAPE '!'
                                         )
                             )
                     ;";
