@@ -110,7 +110,7 @@ namespace GalmeFen.Authentication
                     FROM
                         zp_Projects
                     WHERE
-                        $folderPath LIKE LocalRootFolder || '{Path.DirectorySeparatorChar}%'
+                        $folderPath LIKE REPLACE(REPLACE(REPLACE(LocalRootFolder, '!', '!!'), '%', '!%'), '_', '!_') || '{Path.DirectorySeparatorChar}%' ESCAPE '!'
                         AND LocalRootFolder <> $folderPath
                         AND ProjectType NOT LIKE 'DELETE%'
                     ;",
@@ -144,7 +144,7 @@ namespace GalmeFen.Authentication
                     FROM
                         zp_Projects
                     WHERE
-                        LocalRootFolder || '{Path.DirectorySeparatorChar}' LIKE $folderPath || '{Path.DirectorySeparatorChar}%'
+                        LocalRootFolder || '{Path.DirectorySeparatorChar}' LIKE REPLACE(REPLACE(REPLACE($folderPath, '!', '!!'), '%', '!%'), '_', '!_') || '{Path.DirectorySeparatorChar}%' ESCAPE '!'
                         AND LocalRootFolder <> $folderPath
                         AND ProjectType NOT LIKE 'DELETE%'
                     ;",
