@@ -75,7 +75,7 @@ namespace GalmeFen.Projects
                 WHERE
                     (
                         $folderPath = LocalRootFolder
-                        OR $folderPath LIKE LocalRootFolder || '" + Path.DirectorySeparatorChar + @"%'
+                        OR $folderPath LIKE REPLACE(REPLACE(REPLACE(LocalRootFolder, '!', '!!'), '%', '!%'), '_', '!_') || '" + Path.DirectorySeparatorChar + @"%' ESCAPE '!'
                     )
                     AND
                     ProjectType NOT LIKE 'DELETE%'
