@@ -1,5 +1,5 @@
 // Members of another program (its resource grid, themes, upload streams and WinUI input events) that stood
-// in MainPage.Windows.7.xaml.cs beside this program's transfer item row; kept out of the build (README).
+// in MainPage.Windows.DownloadItemTemplate.xaml.cs beside this program's transfer item row; kept out of the build (README).
 using Microsoft.Maui.Controls;
 using Microsoft.UI.Input;
 using Microsoft.UI.Windowing;
