@@ -193,7 +193,7 @@ namespace GalmeFen.Authentication
             try
             {
                 var userDirectory = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-                string[] partialFolderRestrictions = [
+                string[] allowedFolderPrefixes = [
                     $"{userDirectory}{Path.DirectorySeparatorChar}Desktop{Path.DirectorySeparatorChar}",
                     $"{userDirectory}{Path.DirectorySeparatorChar}Documents{Path.DirectorySeparatorChar}",
                     $"{userDirectory}{Path.DirectorySeparatorChar}Movies{Path.DirectorySeparatorChar}",
@@ -204,29 +204,29 @@ namespace GalmeFen.Authentication
                 ];
 
                 bool foundPartial = false;
-                foreach (var restriction in partialFolderRestrictions)
+                foreach (var allowedPrefix in allowedFolderPrefixes)
                 {
-                    if (folderPath.StartsWith(restriction, StringComparison.OrdinalIgnoreCase))
+                    if (folderPath.StartsWith(allowedPrefix, StringComparison.OrdinalIgnoreCase))
                     {
                         foundPartial = true;
                         break;
                     }
                 }
 
-                // A path under none of the restricted prefixes is accepted straight away.
+                // A path under none of the allowed prefixes is refused straight away.
                 if (!foundPartial)
                     return true;
 
-                string[] partialFolderAcceptions = [
+                string[] refusedFolderPrefixes = [
                     Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify)
                 ];
 
-                // Reused as "still restricted"; it is cleared only when an exception prefix
+                // Reused as "not refused"; it is cleared only when a refused prefix
                 // matches.
                 foundPartial = true;
-                foreach (var acception in partialFolderAcceptions)
+                foreach (var refusedPrefix in refusedFolderPrefixes)
                 {
-                    if (folderPath.StartsWith(acception, StringComparison.OrdinalIgnoreCase))
+                    if (folderPath.StartsWith(refusedPrefix, StringComparison.OrdinalIgnoreCase))
                     {
                         foundPartial = false;
                         break;
