@@ -13,11 +13,11 @@ namespace GalmeFen.Projects
     internal class ProjectCheckFolderInUseLocal : IProjectCheckFolderInUseLocal
     {
  
-        private IDataAccessor bd;
+        private IDataAccessor dataAccessor;
 
         public ProjectCheckFolderInUseLocal(IDataAccessor _dataAccessor)
         {
-            bd = _dataAccessor;
+            dataAccessor = _dataAccessor;
         }
          
          
@@ -25,7 +25,7 @@ namespace GalmeFen.Projects
         {
             try
             {
-                var findFoldersResult = bd.Retrieve(GetMatchingFolder(folderPath), "");
+                var findFoldersResult = dataAccessor.Retrieve(GetMatchingFolder(folderPath), "");
 
                 // Any matching row means the folder is in use, including when the path matches
                 // several projects, for example nested roots.
@@ -48,7 +48,7 @@ namespace GalmeFen.Projects
         {
             try
             {
-                var findFoldersResult = await bd.RetrieveAsync(GetMatchingFolder(folderPath), "");
+                var findFoldersResult = await dataAccessor.RetrieveAsync(GetMatchingFolder(folderPath), "");
 
                 if ((findFoldersResult.Tables.Count > 0) && (findFoldersResult.Tables[0].Rows.Count >= 1))
                 {

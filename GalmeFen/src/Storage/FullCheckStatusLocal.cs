@@ -10,11 +10,11 @@ namespace GalmeFen.Storage
     /// </summary>
     public class FullCheckStatusLocal : IFullCheckStatusLocal
     {
-        private IDataAccessor bd;
+        private IDataAccessor dataAccessor;
 
         public FullCheckStatusLocal(IDataAccessor _dataAccessor)
         {
-            bd = _dataAccessor;
+            dataAccessor = _dataAccessor;
         }
 
 
@@ -38,7 +38,7 @@ namespace GalmeFen.Storage
         {
             try
             {
-                var statusTable = bd.Retrieve(
+                var statusTable = dataAccessor.Retrieve(
                         new DataRequest(_retrieveFullCheckStatusSQL,
                             new List<DataParameter>() {
                                 new DataParameter { Key = "$projectUserToken", Value = projectUserToken },
@@ -71,7 +71,7 @@ namespace GalmeFen.Storage
         {
             try
             {
-                var statusTable = await bd.RetrieveAsync(
+                var statusTable = await dataAccessor.RetrieveAsync(
                         new DataRequest(_retrieveFullCheckStatusSQL,
                             new List<DataParameter>() {
                                 new DataParameter { Key = "$projectUserToken", Value = projectUserToken },

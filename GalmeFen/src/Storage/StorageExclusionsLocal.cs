@@ -11,11 +11,11 @@ namespace GalmeFen.Storage
     /// </summary>
     internal class StorageExclusionsLocal : IStorageExclusionsLocal
     {
-        private IDataAccessor bd;
+        private IDataAccessor dataAccessor;
 
         public StorageExclusionsLocal(IDataAccessor _dataAccessor)
         {
-            bd = _dataAccessor;
+            dataAccessor = _dataAccessor;
         }
 
         public void SetExclude(string projectUserToken, string exclude, string targetPlatform)
@@ -43,7 +43,7 @@ namespace GalmeFen.Storage
                 {
                     // Rows are only inserted, never replaced, so calling this twice for the same
                     // project stores every rule twice.
-                    bd.Execute(GetProjectExclusionRequest(projectUserToken, allExcludes), "");
+                    dataAccessor.Execute(GetProjectExclusionRequest(projectUserToken, allExcludes), "");
                 }
 
             }
@@ -71,7 +71,7 @@ namespace GalmeFen.Storage
                 // Do we have any exclusions?
                 if (allExcludes.Length != 0)
                 {
-                    await bd.ExecuteAsync(GetProjectExclusionRequest(projectUserToken, allExcludes), "");
+                    await dataAccessor.ExecuteAsync(GetProjectExclusionRequest(projectUserToken, allExcludes), "");
                 }
 
             }

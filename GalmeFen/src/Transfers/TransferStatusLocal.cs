@@ -13,11 +13,11 @@ namespace GalmeFen.Transfers
     /// </summary>
     public class TransferStatusLocal : ITransferStatusLocal
     {
-        private IDataAccessor bd;
+        private IDataAccessor dataAccessor;
 
         public TransferStatusLocal(IDataAccessor _dataAccessor)
         {
-            bd = _dataAccessor;
+            dataAccessor = _dataAccessor;
         }
 
         public TransferStatusModel GetStatus()
@@ -170,7 +170,7 @@ namespace GalmeFen.Transfers
                 // Either branch can return nothing, for example when the only transfers are
                 // complete and the newest one has no critical error; that case takes the "No stage
                 // information found" path below.
-                var dataResult = bd.Retrieve(new DataRequest(request), "");
+                var dataResult = dataAccessor.Retrieve(new DataRequest(request), "");
                 // Do we have a Status?
                 if ((dataResult.Tables.Count >= 1) && (dataResult.Tables[0].Rows.Count >= 1))
                 {
@@ -288,7 +288,7 @@ namespace GalmeFen.Transfers
                         ;";
 
                     // The sync ID is passed as a parameter rather than built into the SQL text.
-                    var subStage = bd.Retrieve(
+                    var subStage = dataAccessor.Retrieve(
                             new DataRequest(request, new List<DataParameter> {
                                 new DataParameter { Key = "$syncID", Value = syncID },
                             })
@@ -348,7 +348,7 @@ namespace GalmeFen.Transfers
 
             try
             {
-                var dataResult = bd.Retrieve(new DataRequest(request), "");
+                var dataResult = dataAccessor.Retrieve(new DataRequest(request), "");
 
                 // Do we have a error code?
                 if ((dataResult.Tables.Count == 0) || (dataResult.Tables[0].Rows.Count == 0))

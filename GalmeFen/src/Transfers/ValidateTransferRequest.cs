@@ -16,13 +16,13 @@ namespace GalmeFen.Transfers
     /// </summary>
     internal class ValidateTransferRequest : IValidateTransferRequest
     {
-        private IExternalAccessor ea;
+        private IExternalAccessor externalAccessor;
         private IStringToDataSet sds;
 
         public ValidateTransferRequest(IExternalAccessor _externalAccessor, IStringToDataSet _stringToDataSet)
         {
 
-            ea = _externalAccessor;
+            externalAccessor = _externalAccessor;
             sds = _stringToDataSet;
 
         }
@@ -45,7 +45,7 @@ namespace GalmeFen.Transfers
                 
             try
             {
-                var result = ea.MakeRequest(request, parameters, settings.WebserviceConnection);
+                var result = externalAccessor.MakeRequest(request, parameters, settings.WebserviceConnection);
                 return ProcessValidation(result);
             }
             catch
@@ -70,7 +70,7 @@ namespace GalmeFen.Transfers
 
             try
             {
-                var result = await ea.MakeRequestAsync(request, parameters, settings.WebserviceConnection);
+                var result = await externalAccessor.MakeRequestAsync(request, parameters, settings.WebserviceConnection);
                 return ProcessValidation(result);
             }
             catch

@@ -9,11 +9,11 @@ namespace GalroRel.FileWatching
 {
     internal class DataRequestCreateFile : IDataRequestCreateFile
     {
-        private IGetRelativePath cv;
+        private IGetRelativePath getRelativePath;
 
         public DataRequestCreateFile(IGetRelativePath _getRelativePath)
         {
-            cv = _getRelativePath;
+            getRelativePath = _getRelativePath;
         }
 
         /// <summary>
@@ -33,7 +33,7 @@ namespace GalroRel.FileWatching
             }
             catch { } // Leave as is
 
-            string folderPath = Path.GetDirectoryName(cv.GetPath(filePath, projectData.LocalPath));
+            string folderPath = Path.GetDirectoryName(getRelativePath.GetPath(filePath, projectData.LocalPath));
             // GetDirectoryName returns null for a root or null path. An empty list means no
             // database change.
             if (folderPath == null)

@@ -11,11 +11,11 @@ namespace GalroRel.FileWatching
 {
     internal class DataRequestDeleteFile : IDataRequestDeleteFile
     {
-        private IGetRelativePath cw;
+        private IGetRelativePath getRelativePath;
 
         public DataRequestDeleteFile(IGetRelativePath _getRelativePath)
         {
-            cw = _getRelativePath;
+            getRelativePath = _getRelativePath;
         }
 
         /// <summary>
@@ -26,7 +26,7 @@ namespace GalroRel.FileWatching
         {
             try
             {
-                string? folderPath = Path.GetDirectoryName(cw.GetPath(filePath, projectData.LocalPath));
+                string? folderPath = Path.GetDirectoryName(getRelativePath.GetPath(filePath, projectData.LocalPath));
                 // A null folder path means the file cannot be placed in the folder tree, so
                 // nothing is deleted.
                 if (folderPath == null)

@@ -13,11 +13,11 @@ namespace GalroRel.FullChecking
     /// </summary>
     internal class FullCheckFolders : IFullCheckFolders
     {
-        private IDataAccessor cr;
+        private IDataAccessor dataAccessor;
 
         public FullCheckFolders(IDataAccessor _dataAccessor)
         {
-            cr = _dataAccessor;
+            dataAccessor = _dataAccessor;
         }
 
         public void Process(ProjectData projectData)
@@ -249,7 +249,7 @@ namespace GalroRel.FullChecking
                 // The staging rows are not cleared in this batch, so rows left from an earlier run
                 // would still count as present. Clearing them is left to the caller or the data
                 // layer.
-                cr.Execute(requests);
+                dataAccessor.Execute(requests);
             }
             catch
             {

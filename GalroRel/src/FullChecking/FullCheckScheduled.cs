@@ -9,11 +9,11 @@ namespace GalroRel.FullChecking
     /// </summary>
     internal class FullCheckScheduled : IFullCheckScheduled
     {
-        private IDataAccessor cs;
+        private IDataAccessor dataAccessor;
 
         public FullCheckScheduled(IDataAccessor _dataAccessor)
         {
-            cs = _dataAccessor;
+            dataAccessor = _dataAccessor;
         }
 
         /// <summary>
@@ -37,7 +37,7 @@ namespace GalroRel.FullChecking
                 {
                     new DataParameter { Key = "$projectID", Value = projectData.ProjectID },
                 };
-                var data = cs.Retrieve(new DataRequest(query, parameter));
+                var data = dataAccessor.Retrieve(new DataRequest(query, parameter));
                 if (data == null || data.Tables.Count == 0 || data.Tables[0].Rows.Count == 0)
                 {
                     return false;

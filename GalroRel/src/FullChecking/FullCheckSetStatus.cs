@@ -9,11 +9,11 @@ namespace GalroRel.FullChecking
     /// </summary>
     internal class FullCheckSetStatus : IFullCheckSetStatus
     {
-        private IDataAccessor ct;
+        private IDataAccessor dataAccessor;
 
         public FullCheckSetStatus(IDataAccessor _dataAccessor)
         {
-            ct = _dataAccessor;
+            dataAccessor = _dataAccessor;
         }
 
         public void SetStatus(ProjectData projectData, bool status)
@@ -34,7 +34,7 @@ namespace GalroRel.FullChecking
                     new DataParameter { Key = "$projectID", Value = projectData.ProjectID },
                     new DataParameter { Key = "$status", Value = status ? "1" : "0" },
                 };
-                ct.Execute(new List<DataRequest> { new DataRequest(query, parameter) });
+                dataAccessor.Execute(new List<DataRequest> { new DataRequest(query, parameter) });
             }
             catch
             {

@@ -11,11 +11,11 @@ namespace GalroRel.FullChecking
     /// </summary>
     internal class FullCheckTransferSuspend : IFullCheckTransferSuspend
     {
-        private IDataAccessor cu;
+        private IDataAccessor dataAccessor;
 
         public FullCheckTransferSuspend(IDataAccessor _dataAccessor)
         {
-            cu = _dataAccessor;
+            dataAccessor = _dataAccessor;
         }
 
         public void SetSuspendState(ProjectData projectData, bool suspend)
@@ -62,7 +62,7 @@ namespace GalroRel.FullChecking
                     new DataParameter { Key = "$projectID", Value = projectData.ProjectID },
                     new DataParameter { Key = "$modifyDate", Value = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss.fff") },
                 };
-                cu.Execute(new List<DataRequest> { new DataRequest(query, parameter) });
+                dataAccessor.Execute(new List<DataRequest> { new DataRequest(query, parameter) });
             }
             catch
             {
