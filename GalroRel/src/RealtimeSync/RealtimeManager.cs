@@ -89,11 +89,11 @@ namespace GalroRel.RealtimeSync
             // Cleared first so the loop stops before the processor is torn down; Join then waits
             // for the in-flight run to finish.
             this._doProcess = false;
-            this._realtimeProcessor.RealtimeDataEvent -= this.RealtimeDataProcessEvent;
-            this._realtimeProcessor.Dispose();
-
             // Calling Dispose from the worker thread itself would make it wait on its own Join.
             if (this._realtimeThread != null && this._realtimeThread.IsAlive) this._realtimeThread.Join();
+
+            this._realtimeProcessor.RealtimeDataEvent -= this.RealtimeDataProcessEvent;
+            this._realtimeProcessor.Dispose();
         }
 
         private void RealtimeDataProcessEvent(object? sender, EventArgs e) {
