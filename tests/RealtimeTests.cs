@@ -105,7 +105,11 @@ public class RealtimeTests : ServerHome
         Assert.Equal([("ann@example.com", deviceName), ("ann@example.com", deviceName), ("cy@example.com", "Pending")],
             desk.Get<IProjectUserListRetrieveLocal>().Retrieve(project).Select(u => (u.Email, u.DeviceName)).Order());
 
+        // The laptop holds the pack's older version, and another project the same pack: the item comes once, to this project's latest.
+        Execute(laptop, attached.ProjectUserToken, [.. new[] { "ProjectID", "ProjectID + 1" }.Select(projectId =>
+            $"INSERT INTO zp_Projects_BravoVans (BravoVanToken, ProjectID, DisplayName, Version, UserToken, CreateDate) SELECT '{pack}', {projectId}, '', '0.9', '{adder}', $now FROM zp_Projects WHERE ProjectUserToken = $token")]);
         Round("laptop");
+        Assert.Equal(["1"], Rows(laptop, "", "SELECT COUNT(*) FROM zp_Projects_BravoVans_Items"));
         Assert.Equal(["Assets\\Hero.prefab|1|Active|0"], Rows(laptop, attached.ProjectUserToken,
             "SELECT Value || '|' || LockType || '|' || Status || '|' || UserModified FROM zp_Projects_Locks JOIN zp_Projects USING (ProjectID) WHERE ProjectUserToken = $token"));
         Assert.Equal([$"{pack}|{adder}|Hero|x=1|Prefab|Active|0"], Rows(laptop, attached.ProjectUserToken,

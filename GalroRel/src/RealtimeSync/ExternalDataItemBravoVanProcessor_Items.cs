@@ -102,7 +102,18 @@ namespace GalroRel.RealtimeSync
                         "FROM\r\n" +
                         "    zp_Projects_BravoVans\r\n" +
                         "WHERE\r\n" +
-                        "    BravoVanToken = $bravoVanToken\r\n" +
+                        "    BravoVanID IN\r\n" +
+                        "        (\r\n" +
+                        "            SELECT\r\n" +
+                        "                MAX(packs.BravoVanID)\r\n" +
+                        "            FROM\r\n" +
+                        "                zp_Projects_BravoVans AS packs\r\n" +
+                        "                INNER JOIN zp_Projects AS projects\r\n" +
+                        "                    ON projects.ProjectID = packs.ProjectID\r\n" +
+                        "            WHERE\r\n" +
+                        "                packs.BravoVanToken = $bravoVanToken\r\n" +
+                        "                AND projects.ProjectUserToken = $projectUserToken\r\n" +
+                        "        )\r\n" +
                         "    AND NOT EXISTS\r\n" +
                         "        (\r\n" +
                         "            SELECT\r\n" +
@@ -111,8 +122,11 @@ namespace GalroRel.RealtimeSync
                         "                zp_Projects_BravoVans_Items AS items\r\n" +
                         "                INNER JOIN zp_Projects_BravoVans AS packs\r\n" +
                         "                    ON items.BravoVanID = packs.BravoVanID\r\n" +
+                        "                INNER JOIN zp_Projects AS projects\r\n" +
+                        "                    ON projects.ProjectID = packs.ProjectID\r\n" +
                         "            WHERE\r\n" +
                         "                packs.BravoVanToken = $bravoVanToken\r\n" +
+                        "                AND projects.ProjectUserToken = $projectUserToken\r\n" +
                         "                AND items.ItemData = $itemData\r\n" +
                         "                AND items.ItemType = $itemType\r\n" +
                         "        )\r\n" +
@@ -120,6 +134,7 @@ namespace GalroRel.RealtimeSync
                         new List<DataParameter>()
                         {
                             new DataParameter() { Key = "$bravoVanToken", Value = bravoVanToken },
+                            new DataParameter() { Key = "$projectUserToken", Value = projectUserToken },
                             new DataParameter() { Key = "$itemData", Value = itemData },
                             new DataParameter() { Key = "$extraData", Value = itemExtraData },
                             new DataParameter() { Key = "$itemType", Value = itemType },
@@ -132,8 +147,8 @@ namespace GalroRel.RealtimeSync
                         null
                     ));
                     // Only access and status change on an existing item. Extra data, added-on and
-                    // added-by from later messages are ignored, and although every pack row with
-                    // the token is matched, items are not limited to the project.
+                    // added-by from later messages are ignored, and only the items of the project's
+                    // pack rows with the token are matched.
                     itemRequests.Add(new DataRequest("" +
                         "UPDATE\r\n" +
                         "    zp_Projects_BravoVans_Items\r\n" +
@@ -151,8 +166,11 @@ namespace GalroRel.RealtimeSync
                         "                zp_Projects_BravoVans_Items AS items\r\n" +
                         "                INNER JOIN zp_Projects_BravoVans AS packs\r\n" +
                         "                    ON items.BravoVanID = packs.BravoVanID\r\n" +
+                        "                INNER JOIN zp_Projects AS projects\r\n" +
+                        "                    ON projects.ProjectID = packs.ProjectID\r\n" +
                         "            WHERE\r\n" +
                         "                packs.BravoVanToken = $bravoVanToken\r\n" +
+                        "                AND projects.ProjectUserToken = $projectUserToken\r\n" +
                         "                AND items.ItemData = $itemData\r\n" +
                         "                AND items.ItemType = $itemType\r\n" +
                         "        )\r\n" +
@@ -160,6 +178,7 @@ namespace GalroRel.RealtimeSync
                         new List<DataParameter>()
                         {
                             new DataParameter() { Key = "$bravoVanToken", Value = bravoVanToken },
+                            new DataParameter() { Key = "$projectUserToken", Value = projectUserToken },
                             new DataParameter() { Key = "$itemData", Value = itemData },
                             new DataParameter() { Key = "$extraData", Value = itemExtraData },
                             new DataParameter() { Key = "$itemType", Value = itemType },

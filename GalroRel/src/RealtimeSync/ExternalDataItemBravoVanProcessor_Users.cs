@@ -85,8 +85,11 @@ namespace GalroRel.RealtimeSync
                         "    $modifyDate\r\n" +
                         "FROM\r\n" +
                         "    zp_Projects_BravoVans AS packs\r\n" +
+                        "    INNER JOIN zp_Projects AS projects\r\n" +
+                        "        ON projects.ProjectID = packs.ProjectID\r\n" +
                         "WHERE\r\n" +
                         "    packs.BravoVantoken = $bravoVanToken\r\n" +
+                        "    AND projects.ProjectUserToken = $projectUserToken\r\n" +
                         "    AND NOT EXISTS\r\n" +
                         "        (\r\n" +
                         "            SELECT\r\n" +
@@ -101,6 +104,7 @@ namespace GalroRel.RealtimeSync
                         new List<DataParameter>()
                         {
                             new DataParameter() { Key = "$bravoVanToken", Value = bravoVanToken },
+                            new DataParameter() { Key = "$projectUserToken", Value = projectUserToken },
                             new DataParameter() { Key = "$userToken", Value = userToken },
                             new DataParameter() { Key = "$userName", Value = userName },
                             new DataParameter() { Key = "$mergeManager", Value = userMergeManager },
@@ -130,14 +134,18 @@ namespace GalroRel.RealtimeSync
                         "                zp_Projects_BravoVans_Users AS users\r\n" +
                         "                INNER JOIN zp_Projects_BravoVans AS packs\r\n" +
                         "                    ON users.BravoVanID = packs.BravoVanID\r\n" +
+                        "                INNER JOIN zp_Projects AS projects\r\n" +
+                        "                    ON projects.ProjectID = packs.ProjectID\r\n" +
                         "            WHERE\r\n" +
                         "                packs.BravoVanToken = $bravoVanToken\r\n" +
+                        "                AND projects.ProjectUserToken = $projectUserToken\r\n" +
                         "                AND users.UserToken = $userToken\r\n" +
                         "        )\r\n" +
                         ";",
                         new List<DataParameter>()
                         {
                             new DataParameter() { Key = "$bravoVanToken", Value = bravoVanToken },
+                            new DataParameter() { Key = "$projectUserToken", Value = projectUserToken },
                             new DataParameter() { Key = "$userToken", Value = userToken },
                             new DataParameter() { Key = "$userName", Value = userName },
                             new DataParameter() { Key = "$mergeManager", Value = userMergeManager },
