@@ -104,6 +104,11 @@ public class PageTests(AppFixture fixture)
             Assert.Equal([section], Sections.Where(name => Named<VerticalStackLayout>(page, name).IsVisible));
             Assert.Same(page.Resources["ZPMenuButtonSelected"], button.Style);
         }
+
+        // An update whose installer can't be had (MAUI's FileSystem throws here) shows the main screen and its section again.
+        _ = typeof(MainPage).GetMethod("PerformPelmerexUpdate", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, [Guid.NewGuid().ToString()]);
+        Assert.Equal(["Content_UploadsAndDownloads"], Sections.Where(name => Named<VerticalStackLayout>(page, name).IsVisible));
+        Assert.True(Named<VisualElement>(page, "MainMenuList").IsVisible && Named<VisualElement>(page, "HeaderContent").IsVisible);
     }
 
     [Fact]

@@ -16,8 +16,7 @@ public partial class MainPage : ContentPage
     {
         try
         {
-            // Any failure below leaves the update notice showing, with the main screen still
-            // hidden.
+            // Any failure below shows the main screen again, with the section that was open.
             HeaderContent.IsVisible = false;
             LogInOut.IsVisible = false;
             MainMenuList.IsVisible = false;
@@ -54,6 +53,15 @@ public partial class MainPage : ContentPage
             {
                 // ignored
             }
+
+            HeaderContent.IsVisible = true;
+            LogInOut.IsVisible = true;
+            MainMenuList.IsVisible = true;
+            ProgressBarContent.IsVisible = true;
+            ProgressBarSeparator.IsVisible = true;
+            await LoadMenuItemAsync(_selectedMenuObject?.StyleId ?? "Menu_UploadsAndDownloads", _selectedMenuObject);
+            ToggleAllUploadDownloadButtons(true);
+            await DisplayAlert(_uiLanguage.GetDisplayText("AboutUs_Update_Title"), _uiLanguage.GetDisplayText("Update_Update_Fail"), "OK");
         }
     }
 }
