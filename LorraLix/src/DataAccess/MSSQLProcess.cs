@@ -69,6 +69,11 @@ namespace LorraLix.DataAccess
 										}
 									}
 
+									foreach (DataTableParameter par in request.TableParameters)
+									{
+										command.Parameters.Add(new SqlParameter(par.Key, SqlDbType.Structured) { TypeName = par.Type, Value = par.Value });
+									}
+
 									command.ExecuteNonQuery();
 								}
 							}
@@ -139,6 +144,11 @@ namespace LorraLix.DataAccess
 
 											command.Parameters.Add(param);
 										}
+									}
+
+									foreach (DataTableParameter par in request.TableParameters)
+									{
+										command.Parameters.Add(new SqlParameter(par.Key, SqlDbType.Structured) { TypeName = par.Type, Value = par.Value });
 									}
 
 									await command.ExecuteNonQueryAsync();
@@ -218,6 +228,11 @@ namespace LorraLix.DataAccess
 								}
 							}
 
+							foreach (DataTableParameter par in request.TableParameters)
+							{
+								da.SelectCommand.Parameters.Add(new SqlParameter(par.Key, SqlDbType.Structured) { TypeName = par.Type, Value = par.Value });
+							}
+
 							da.Fill(result);
 						}
 					}
@@ -279,6 +294,11 @@ namespace LorraLix.DataAccess
 
 									adapter.SelectCommand.Parameters.Add(parameter);
 								}
+							}
+
+							foreach (DataTableParameter par in request.TableParameters)
+							{
+								adapter.SelectCommand.Parameters.Add(new SqlParameter(par.Key, SqlDbType.Structured) { TypeName = par.Type, Value = par.Value });
 							}
 
 							// Fill is synchronous, so it is moved onto the thread pool to avoid
